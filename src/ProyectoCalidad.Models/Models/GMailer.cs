@@ -8,9 +8,9 @@ namespace ProyectoCalidad.Models
     {
          static GMailer()
         {
-            GmailHost = "smtp.gmail.com";
-            GmailPort = 587;
-            GmailSSL = true;
+            GmailHost = ConfigurationManager.AppSettings["mailHost"] ?? "smtp.gmail.com";
+            GmailPort = Convert.ToInt32(ConfigurationManager.AppSettings["mailPort"] ?? "587");
+            GmailSSL = Convert.ToBoolean(ConfigurationManager.AppSettings["mailSSL"] ?? "true");
         }
       
         public static string GmailUsername { get; set; }

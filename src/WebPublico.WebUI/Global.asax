@@ -1,0 +1,1 @@
+<%@ Application Inherits="WebPublico.WebUI.MvcApplication" Language="C#" %>
