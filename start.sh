@@ -18,7 +18,7 @@ if [ "${1:-}" = stop ]; then stop; exit 0; fi
 stop; sleep 1
 mkdir -p "$RUN/tmp" && chmod 777 "$RUN/tmp"
 
-python3 -u -m smtpd -n -c DebuggingServer 127.0.0.1:2525 >"$RUN/mail.log" 2>&1 &
+python3 -u -W ignore -m smtpd -n -c DebuggingServer 127.0.0.1:2525 >"$RUN/mail.log" 2>&1 &
 echo $! >"$RUN/mail.pid"
 fastcgi-mono-server4 /applications=/:"$WEB"/ /socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
 echo $! >"$RUN/fastcgi.pid"
