@@ -10,6 +10,18 @@ namespace WebPublico.WebUI.Controllers {
                           select i;
             ViewBag.OrganismoID = new System.Web.Mvc.SelectList(querrys, "OrganismoID", "Nombre", InstitucionSeleccionada);
         }
+        private void InstitucionPostulanteDropDownList(object InstitucionSeleccionada = null) {
+            var querrys = from i in InstitucionPublicaRepository.Instituciones
+                          where i.Estado == "ACEPTADA" && i.Sector != "Interno"
+                          orderby i.Nombre
+                          select i;
+            ViewBag.OrganismoID = new System.Web.Mvc.SelectList(querrys, "OrganismoID", "Nombre", InstitucionSeleccionada);
+        }
+        private void AddErrors(IdentityResult result) {
+            foreach (var error in result.Errors) {
+                ModelState.AddModelError("", error);
+            }
+        }
         private void UnidadInternaParticipanteDropDownList(object InstitucionSeleccionada = null) {
             var querrys = from i in InstitucionPublicaRepository.Instituciones
                           where i.Sector == "Interno"

@@ -90,7 +90,7 @@ namespace WebPublico.WebUI.Controllers
             TempData["MensajeEmail"] = Mensaje;
         }
 
-        private void NuevoAspiranteEvaluador(ApplicationUser user, Premio p, string role)
+        private void NuevoAspiranteEvaluador(ApplicationUser user, Premio p, string role = null)
         {
             StreamReader reader = new StreamReader(Request.PhysicalApplicationPath + "Content\\EmailTemplates\\PNC-Aspirante-Bienvenido.html");
             string readFile = reader.ReadToEnd();

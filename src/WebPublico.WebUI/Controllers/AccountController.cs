@@ -9,7 +9,6 @@ using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security;
 using ProyectoCalidad.WebUI.Models;
 using ProyectoCalidad.Domain.Entities;
-using ProyectoCalidad.WebUI.CommonHelpers;
 using ProyectoCalidad.Domain.Abstract;
 
 namespace WebPublico.WebUI.Controllers {

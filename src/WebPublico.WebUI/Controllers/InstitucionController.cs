@@ -4,8 +4,6 @@ using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
 using ProyectoCalidad.Domain.Abstract;
 using ProyectoCalidad.Domain.Concrete;
-using ProyectoCalidad.WebUI.Infrastructure.Filters;
-using ProyectoCalidad.WebUI.Infrastructure.Extensions;
 using ProyectoCalidad.WebUI.Models;
 using ProyectoCalidad.Domain.Entities;
 

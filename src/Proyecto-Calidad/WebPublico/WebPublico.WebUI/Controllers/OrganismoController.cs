@@ -5,10 +5,8 @@ using System.Web;
 using System.Web.Mvc;
 using ProyectoCalidad.Domain.Abstract;
 using ProyectoCalidad.Domain.Entities;
-using ProyectoCalidad.Domain.Utility;
 using WebPublico.WebUI.Models;
 using Microsoft.AspNet.Identity;
-using WebPublico.WebUI.Areas.Xmlfy;
 
 
 namespace WebPublico.WebUI.Controllers

@@ -1,0 +1,6 @@
+namespace ProyectoCalidad.Domain.Abstract
+{
+    public interface IInstitucionPostulanteEstadoRepository
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System.Linq;
+using ProyectoCalidad.Domain.Entities;
+
+namespace ProyectoCalidad.Domain.Abstract
+{
+    public interface IProvinciaRepository
+    {
+        IQueryable<Provincias> Provincias { get; }
+    }
+}

@@ -1,0 +1,8 @@
+using ProyectoCalidad.Domain.Abstract;
+
+namespace ProyectoCalidad.Domain.Concrete
+{
+    public class EFEstadoActividadRepository : IEstadoActividadRepository
+    {
+    }
+}

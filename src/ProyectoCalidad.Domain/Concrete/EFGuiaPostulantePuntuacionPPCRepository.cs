@@ -1,0 +1,37 @@
+using System.Linq;
+using ProyectoCalidad.Domain.Abstract;
+using ProyectoCalidad.Domain.Entities;
+
+namespace ProyectoCalidad.Domain.Concrete
+{
+    public class EFGuiaPostulantePuntuacionPPCRepository : IGuiaPostulantePuntuacionPPCRepository
+    {
+        private EFDbContext context = new EFDbContext();
+
+        public IQueryable<GuiaPostulantePuntuacionPPC> Lista
+        {
+            get { return context.GuiaPostulantePuntuacionesPPC; }
+        }
+
+        public void Guardar(GuiaPostulantePuntuacionPPC puntuacion)
+        {
+            if (puntuacion.GuiaPostulantePuntuacionPPCID == 0)
+            {
+                context.GuiaPostulantePuntuacionesPPC.Add(puntuacion);
+            }
+            else
+            {
+                GuiaPostulantePuntuacionPPC dbEntry = context.GuiaPostulantePuntuacionesPPC.Find(puntuacion.GuiaPostulantePuntuacionPPCID);
+                if (dbEntry != null)
+                {
+                    dbEntry.PuntuacionPostulantePre = puntuacion.PuntuacionPostulantePre;
+                    dbEntry.PuntuacionPostulantePost = puntuacion.PuntuacionPostulantePost;
+                    dbEntry.Modificacion = puntuacion.Modificacion;
+                    dbEntry.Estado = puntuacion.Estado;
+                    dbEntry.UserId = puntuacion.UserId;
+                }
+            }
+            context.SaveChanges();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Microsoft.AspNet.Identity.EntityFramework;
+
+namespace ProyectoCalidad.Domain.Entities
+{
+    public class ApplicationRole : IdentityRole
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace WebPublico.WebUI.Models
+{
+    public class LoginViewModel
+    {
+        public string Email { get; set; }
+    }
+}
