@@ -58,8 +58,27 @@ public class Sitio
         return await Post(accion, campos.Append(new("__RequestVerificationToken", token)), archivos);
     }
 
-    // Everything the mail stand-in has received so far.
-    public static string Correos() => File.Exists(MailLog) ? File.ReadAllText(MailLog) : "";
+    // Every message the mail stand-in has received so far: headers as sent (To: ..., Subject: ...), bodies decoded from base64.
+    public static string Correos()
+    {
+        var todo = new System.Text.StringBuilder();
+        if (!File.Exists(MailLog)) return "";
+        bool base64 = false, cuerpo = false;
+        var texto = new System.Text.StringBuilder();
+        foreach (var linea in File.ReadLines(MailLog))
+        {
+            var l = Regex.Replace(linea, @"^b(['""])(.*)\1$", "$2");
+            if (l.StartsWith("------------ END MESSAGE"))
+            {
+                todo.AppendLine(base64 ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(texto.ToString())) : texto.ToString());
+                base64 = cuerpo = false; texto.Clear();
+            }
+            else if (cuerpo) texto.Append(base64 ? l : l + "\n");
+            else if (l == "") cuerpo = true;
+            else { base64 |= l == "Content-Transfer-Encoding: base64"; todo.AppendLine(l); }
+        }
+        return todo.ToString();
+    }
 
     async Task<string> Leer(HttpResponseMessage r)
     {
