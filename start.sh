@@ -1,12 +1,13 @@
 #!/usr/bin/env bash
 # Starts the site (built beforehand): the mail stand-in on 127.0.0.1:2525, fastcgi-mono-server4 on
-# 127.0.0.1:9000 and nginx on 127.0.0.1:8080. `./start.sh stop` stops what it started.
+# 127.0.0.1:9000 and nginx on 127.0.0.1:8080 (SITE_PORT and FCGI_PORT change the last two). `./start.sh stop` stops what it started.
 # Pids, logs, nginx's config and mail.log (every message the site sends) go to $RUN_DIR (default /tmp/sgp-run).
 set -u
 ROOT=$(cd "$(dirname "$0")" && pwd)
 WEB="$ROOT/src/WebPublico.WebUI"
 RUN=${RUN_DIR:-/tmp/sgp-run}
-URL=http://127.0.0.1:8080/
+PORT=${SITE_PORT:-8080}; FCGI=${FCGI_PORT:-9000}
+URL=http://127.0.0.1:$PORT/
 
 stop() {
   for s in nginx fastcgi mail; do
@@ -20,7 +21,7 @@ mkdir -p "$RUN/tmp" && chmod 777 "$RUN/tmp"
 
 python3 -u -W ignore -m smtpd -n -c DebuggingServer 127.0.0.1:2525 >"$RUN/mail.log" 2>&1 &
 echo $! >"$RUN/mail.pid"
-fastcgi-mono-server4 /applications=/:"$WEB"/ /socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
+fastcgi-mono-server4 /applications=/:"$WEB"/ /socket=tcp:127.0.0.1:$FCGI >"$RUN/fastcgi.log" 2>&1 &
 echo $! >"$RUN/fastcgi.pid"
 cat >"$RUN/nginx.conf" <<CONF
 daemon off;
@@ -36,10 +37,10 @@ http {
   scgi_temp_path $RUN/tmp/scgi;
   client_max_body_size 20m;
   server {
-    listen 127.0.0.1:8080;
+    listen 127.0.0.1:$PORT;
     root $WEB;
     location / {
-      fastcgi_pass 127.0.0.1:9000;
+      fastcgi_pass 127.0.0.1:$FCGI;
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
