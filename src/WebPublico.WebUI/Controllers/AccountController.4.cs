@@ -36,7 +36,7 @@ namespace WebPublico.WebUI.Controllers
 
         private void NuevoUsuarioCreadoEmail(ApplicationUser user, string siglas)
         {
-            StreamReader reader = new StreamReader(Request.PhysicalApplicationPath + "Content\\EmailTemplates\\PNC-Bienvenido.html");
+            StreamReader reader = new StreamReader(Request.PhysicalApplicationPath + "Content/EmailTemplates/PNC-Bienvenido.html");
             string readFile = reader.ReadToEnd();
             reader.Close();
 
@@ -92,7 +92,7 @@ namespace WebPublico.WebUI.Controllers
 
         private void NuevoAspiranteEvaluador(ApplicationUser user, Premio p, string role = null)
         {
-            StreamReader reader = new StreamReader(Request.PhysicalApplicationPath + "Content\\EmailTemplates\\PNC-Aspirante-Bienvenido.html");
+            StreamReader reader = new StreamReader(Request.PhysicalApplicationPath + "Content/EmailTemplates/PNC-Aspirante-Bienvenido.html");
             string readFile = reader.ReadToEnd();
             reader.Close();
 

@@ -1122,7 +1122,7 @@ namespace WebPublico.WebUI.Controllers
             GMailer mailer = new GMailer();
             var usuariosDelaUnidad = UsuarioRepository.Usuarios.Where(x => x.InstitucionPublicaID == org.OrganismoID);
             //Enviar email
-            StreamReader reader = new StreamReader(Request.PhysicalApplicationPath + "Content\\EmailTemplates\\PIMP-Inscripcion.html");
+            StreamReader reader = new StreamReader(Request.PhysicalApplicationPath + "Content/EmailTemplates/PIMP-Inscripcion.html");
             string body = reader.ReadToEnd();
 
             body = replaceTextInEmailTemplate(body, org);
@@ -1181,7 +1181,7 @@ namespace WebPublico.WebUI.Controllers
         {
 
             var result = "";
-            StreamReader reader = new StreamReader(Request.PhysicalApplicationPath + "Content\\EmailTemplates\\PNC-Bienvenido.html");
+            StreamReader reader = new StreamReader(Request.PhysicalApplicationPath + "Content/EmailTemplates/PNC-Bienvenido.html");
             string body = reader.ReadToEnd();
             reader.Close();
             var subject = "Bienvenido al Sistema de Gestión de Premios(SGP)";
