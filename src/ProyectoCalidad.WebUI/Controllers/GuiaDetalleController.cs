@@ -56,7 +56,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                 guiaDetalleRepository.GuardarGuiaDetalle(guiaDetalle);
                 TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", guiaDetalle.GuiaDetalleID);
-                return RedirectToAction("Index");
+                return RedirectToAction("Index", new { guiaID = guiaDetalle.GuiaID });
             }
 
             PoblarGuiasDropDownList(guiaDetalle.GuiaID);
@@ -93,7 +93,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
                 TempData["message"] = string.Format("El Estado {0} no ha podido ser actualizada", guiadetalleID);
             }
-            return RedirectToAction("Index");
+            return RedirectToAction("Index", new { guiaID = guiaDetalleRepository.GuiaDetalle.First(x => x.GuiaDetalleID == guiadetalleID).GuiaID });
         }
 
         private void PoblarGuiasDropDownList(object guiaSeleccionado = null)

@@ -72,6 +72,11 @@ namespace ProyectoCalidad.WebUI.Controllers
             return View(premioEvaluador);
         }
 
+        public ActionResult Inactivo()
+        {
+            return View();
+        }
+
         public ActionResult CrearEvaluador(String UsuarioID)
         {
             var evaluadoPremio = new EvaluadorPremio();
@@ -153,7 +158,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                   where d.Estado == true
                                   orderby d.EquipoEvaluadorID
                                   select d;
-            ViewBag.EquipoPostulancionesID = new SelectList(equipoEvaluador, "EquipoPostulancionesID", "EquipoID", EquipoPostulacionSeleccionado);
+            ViewBag.EquipoPostulancionesID = new SelectList(equipoEvaluador, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoPostulacionSeleccionado);
         }
     }
 }

@@ -142,6 +142,14 @@ namespace WebPublico.WebUI.Migrations
                 context.PremioGuias.Add(new PremioGuia { PremioID = premio.PremioID, GuiaID = guia.GuiaID, Descripcion = guia.Descripcion + " " + premio.TipoPremio.Siglas });
             }
             context.SaveChanges();
+            SeedEvaluador(context);
+        }
+
+        // Un equipo evaluador activo para las asignaciones de evaluadores
+        private void SeedEvaluador(ProyectoCalidad.Domain.Concrete.EFDbContext context)
+        {
+            context.EquiposEvaluadores.Add(new EquipoEvaluador { Estado = true });
+            context.SaveChanges();
         }
     }
 }
