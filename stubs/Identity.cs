@@ -278,6 +278,7 @@ namespace Microsoft.AspNet.Identity
             var id = new ClaimsIdentity(authenticationType, ClaimTypes.Name, ClaimTypes.Role);
             id.AddClaim(new Claim(ClaimTypes.NameIdentifier, user.Id.ToString()));
             id.AddClaim(new Claim(ClaimTypes.Name, user.UserName));
+            id.AddClaim(new Claim("http://schemas.microsoft.com/accesscontrolservice/2010/07/claims/identityprovider", "ASP.NET Identity")); // anti-forgery tokens of signed-in users need it
             id.AddClaim(new Claim("AspNet.Identity.SecurityStamp", user.SecurityStamp ?? ""));
             foreach (var role in await Store.GetRolesAsync(user)) id.AddClaim(new Claim(ClaimTypes.Role, role));
             return id;
