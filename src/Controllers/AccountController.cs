@@ -44,7 +44,7 @@ namespace WebPublico.WebUI.Controllers
                 tipo = "error";
                 mensaje = "Usuario no existe";
                 texto = "El usuario que intenta buscar no exxiste o está desactivado";
-                return RedirectToAction("Perfil", new { userId = usuario.Id, mensaje, tipo, texto });
+                return RedirectToAction("Perfil", new { id = usuario.Id, premioID, mensaje, tipo, texto });
             }
 
 
@@ -133,7 +133,7 @@ namespace WebPublico.WebUI.Controllers
                                 texto = "El tipo de documento permitido es .pdf"
                             };
                             RoleEvaluadorDropDownList(usuario.Role);
-                            return RedirectToAction("Perfil", new { userId = usuario.Id, premioID, mensaje = msg2.mensaje, texto = msg2.texto, tipo = msg2.tipo });
+                            return RedirectToAction("Perfil", new { id = usuario.Id, premioID, mensaje = msg2.mensaje, texto = msg2.texto, tipo = msg2.tipo });
                         }
                     }
                     else
@@ -145,7 +145,7 @@ namespace WebPublico.WebUI.Controllers
                             texto = "El archivo debe ser de 5 MB o menos"
                         };
                         RoleEvaluadorDropDownList(usuario.Role);
-                        return RedirectToAction("Perfil", new { userId = usuario.Id, premioID, mensaje = msg3.mensaje, texto = msg3.texto, tipo = msg3.tipo });
+                        return RedirectToAction("Perfil", new { id = usuario.Id, premioID, mensaje = msg3.mensaje, texto = msg3.texto, tipo = msg3.tipo });
                     }
                 }
                 if (etico != null)
@@ -181,7 +181,7 @@ namespace WebPublico.WebUI.Controllers
                                 texto = "El tipo de documento permitido es .pdf"
                             };
                             RoleEvaluadorDropDownList(usuario.Role);
-                            return RedirectToAction("Perfil", new { userId = usuario.Id, premioID, mensaje = msg4.mensaje, texto = msg4.texto, tipo = msg4.tipo });
+                            return RedirectToAction("Perfil", new { id = usuario.Id, premioID, mensaje = msg4.mensaje, texto = msg4.texto, tipo = msg4.tipo });
                         }
                     }
                     else
@@ -193,7 +193,7 @@ namespace WebPublico.WebUI.Controllers
                             texto = "El archivo debe ser de 5 MB o menos"
                         };
                         RoleEvaluadorDropDownList(usuario.Role);
-                        return RedirectToAction("Perfil", new { userId = usuario.Id, premioID, mensaje = msg5.mensaje, texto = msg5.texto, tipo = msg5.tipo });
+                        return RedirectToAction("Perfil", new { id = usuario.Id, premioID, mensaje = msg5.mensaje, texto = msg5.texto, tipo = msg5.tipo });
                     }
                 }
                 #endregion
@@ -238,7 +238,7 @@ namespace WebPublico.WebUI.Controllers
                                 tipo = "error";
                                 mensaje = "Institución Pública No Seleccionada";
                                 texto = "Es necesario estar vinculado a la Institución Pública a la que pertenece";
-                                return RedirectToAction("Perfil", new { userId = user.Id, mensaje, tipo, texto });
+                                return RedirectToAction("Perfil", new { id = user.Id, premioID, mensaje, tipo, texto });
                             }
 
                             var inst = usuariosRepository.Usuarios.Where(x => x.InstitucionPublicaID == usuario.InstitucionPublicaID && x.IsActive == true).ToList().Count;
@@ -247,7 +247,7 @@ namespace WebPublico.WebUI.Controllers
                                 tipo = "warning";
                                 mensaje = "Equipo Completo!";
                                 texto = "Lo sentimos, esta institución tiene su equipo completo";
-                                return RedirectToAction("Perfil", new { userId = user.Id, mensaje, tipo, texto });
+                                return RedirectToAction("Perfil", new { id = user.Id, premioID, mensaje, tipo, texto });
                             }
 
                             user.InstitucionPublicaID = usuario.InstitucionPublicaID;
@@ -260,7 +260,7 @@ namespace WebPublico.WebUI.Controllers
                                 tipo = "error";
                                 mensaje = "Operación Inválida";
                                 texto = "No se pudo agregar el nuevo rol. Mas detalle: " + ex.Message;
-                                return RedirectToAction("Perfil", new { userId = user.Id, mensaje, tipo, texto });
+                                return RedirectToAction("Perfil", new { id = user.Id, premioID, mensaje, tipo, texto });
                             }
                         }
                         #endregion
@@ -363,12 +363,12 @@ namespace WebPublico.WebUI.Controllers
             {
                 TempData["mensaje"] = "error";
                 TempData["texto"] = "Hubo un error: " + ex.Message;
-                return RedirectToAction("Perfil", new { userId = usuario.Id, mensaje = "Hubo un error: " + ex.Message, texto = "Operación Inválida", tipo = "success" });
+                return RedirectToAction("Perfil", new { id = usuario.Id, premioID, mensaje = "Hubo un error: " + ex.Message, texto = "Operación Inválida", tipo = "success" });
             }
             tipo = "success";
             mensaje = "Actualización exitosa";
             texto = "Usuario y rol Actualizados correctamente";
-            return RedirectToAction("Perfil", new { userId = user.Id, mensaje, tipo, texto });
+            return RedirectToAction("Perfil", new { id = user.Id, premioID, mensaje, tipo, texto });
         }
         [AllowAnonymous]
         public async Task<ActionResult> ConfirmEmail(string userId, string code)
