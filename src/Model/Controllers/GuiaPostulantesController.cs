@@ -73,7 +73,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if(memoria != null)
                 {
                     
-                    if (System.IO.File.Exists(memoria.RutaMemoria))
+                    if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + memoria.RutaMemoria)))
                          ViewBag.memoria = true;
                     else
                          ViewBag.memoria = false;
@@ -483,7 +483,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                 if(memoria.Estado != "eliminado")
                 {
-                    string path = memoria.RutaMemoria;
+                    string path = Server.MapPath("~/Memorias/" + memoria.RutaMemoria);
 
                     if (System.IO.File.Exists(path))
                     {

@@ -24,8 +24,9 @@ namespace ProyectoCalidad.Domain.Concrete
                 GuiaPostulantePuntuacionPPC dbEntry = context.GuiaPostulantePuntuacionesPPC.Find(puntuacion.GuiaPostulantePuntuacionPPCID);
                 if (dbEntry != null)
                 {
-                    dbEntry.PuntuacionPostulantePre = puntuacion.PuntuacionPostulantePre;
-                    dbEntry.PuntuacionPostulantePost = puntuacion.PuntuacionPostulantePost;
+                    // Cada acción trae una sola de las dos puntuaciones: la otra (0) queda como estaba.
+                    if (puntuacion.PuntuacionPostulantePre != 0) dbEntry.PuntuacionPostulantePre = puntuacion.PuntuacionPostulantePre;
+                    if (puntuacion.PuntuacionPostulantePost != 0) dbEntry.PuntuacionPostulantePost = puntuacion.PuntuacionPostulantePost;
                     dbEntry.Modificacion = puntuacion.Modificacion;
                     dbEntry.Estado = puntuacion.Estado;
                     dbEntry.UserId = puntuacion.UserId;

@@ -80,7 +80,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 MemoriaGuiaPostulante memoria = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
                 if (memoria != null)
                 {
-                    if (System.IO.File.Exists(memoria.RutaMemoria))
+                    if (System.IO.File.Exists(Server.MapPath("~/Memorias/" + memoria.RutaMemoria)))
                     {
                         ViewBag.memoria = true;
                     }
@@ -269,9 +269,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             GuiaPostulantes ejemplo = guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList().SkipWhile(x => !(x.GuiaPostulanteID == guiaPostulanteID)).Skip(1).FirstOrDefault();
             if (ejemplo == null)
             {
-                return RedirectToAction("EditarEjemplo", new { id = guiaPostulanteID, criterioId = criterioSelecionado });
+                return RedirectToAction("EditarEjemplo", new { guiaPostulanteID = guiaPostulanteID, criterioSeleccionado = criterioSelecionado });
             }
-            return RedirectToAction("EditarEjemplo", new { id = ejemplo.GuiaPostulanteID, criterioId = ejemplo.CriterioID.ToString() });
+            return RedirectToAction("EditarEjemplo", new { guiaPostulanteID = ejemplo.GuiaPostulanteID, criterioSeleccionado = ejemplo.CriterioID.ToString() });
         }
         [AllowAnonymous]
         public ActionResult AnteriorEjemplo(int guiaPostulanteID,int institucionPostulanteID, string criterioSelecionado)
@@ -281,9 +281,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             GuiaPostulantes ejemplo = ejemplos.SkipWhile(x => !(x.GuiaPostulanteID == guiaPostulanteID)).Skip(1).FirstOrDefault();
             if (ejemplo == null)
             {
-                return RedirectToAction("EditarEjemplo", new { id = guiaPostulanteID, criterioId = criterioSelecionado });
+                return RedirectToAction("EditarEjemplo", new { guiaPostulanteID = guiaPostulanteID, criterioSeleccionado = criterioSelecionado });
             }
-            return RedirectToAction("EditarEjemplo", new { id = ejemplo.GuiaPostulanteID, criterioId = ejemplo.CriterioID.ToString() });
+            return RedirectToAction("EditarEjemplo", new { guiaPostulanteID = ejemplo.GuiaPostulanteID, criterioSeleccionado = ejemplo.CriterioID.ToString() });
         }
 
         [HttpGet]
@@ -360,7 +360,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             MemoriaGuiaPostulante memoria = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(InstitucionPostulanteID);
             if (memoria != null && memoria.Estado != "eliminado")
             {
-                string path = memoria.RutaMemoria;
+                string path = Server.MapPath("~/Memorias/" + memoria.RutaMemoria);
                 if (System.IO.File.Exists(path))
                 {
                     string imageName = System.IO.Path.GetFileName(path);
@@ -489,7 +489,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                 {
                                     if (!string.IsNullOrEmpty(vista))
                                     {
-                                        return RedirectToAction("EditarEjemplo", new { id = guiapostulante.GuiaPostulanteID, mensaje = "Documento Inválido", texto = "El documento que intenta cargar es muy grande, intente cargar uno más pequeño o suministre una dirección URL o Enlace para poder ver esta evidencia", tipo = "warning" });
+                                        return RedirectToAction("EditarEjemplo", new { guiaPostulanteID = guiapostulante.GuiaPostulanteID, mensaje = "Documento Inválido", texto = "El documento que intenta cargar es muy grande, intente cargar uno más pequeño o suministre una dirección URL o Enlace para poder ver esta evidencia", tipo = "warning" });
                                     }
                                 }
                             }
@@ -525,7 +525,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (!string.IsNullOrEmpty(vista))
                 {
                     guiapostulantesRepository.GuardarGuiaPostulante(guiapostulante, User.Identity.GetUserId());
-                    return RedirectToAction("EditarEjemplo", new { id = guiapostulante.GuiaPostulanteID, criterioId = criterioSeleccionado, mensaje = "Ejemplo Actualizado", texto = "", tipo ="success" });
+                    return RedirectToAction("EditarEjemplo", new { guiaPostulanteID = guiapostulante.GuiaPostulanteID, criterioSeleccionado = criterioSeleccionado, mensaje = "Ejemplo Actualizado", texto = "", tipo ="success" });
                 }
                 TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", guiapostulante.GuiaPostulanteID);
                 return RedirectToAction("GuiaInstitucion", new { InstitucionPostulanteID = guiapostulante.InstitucionPostulanteID });

@@ -142,6 +142,37 @@ namespace WebPublico.WebUI.Migrations
                 context.PremioGuias.Add(new PremioGuia { PremioID = premio.PremioID, GuiaID = guia.GuiaID, Descripcion = guia.Descripcion + " " + premio.TipoPremio.Siglas });
             }
             context.SaveChanges();
+            SeedGuia(context);
+        }
+
+        // Un postulante con una postulación de la institución 1 al PNC (premio 1) y otra al PPC (premio 2), sus filas de guía
+        // como las genera InstitucionPostulanteController, y por postulación un equipo evaluador con su evaluador externo.
+        // Cuentas (contraseña "Guia.2026"): postulante@guia.example, evaluador.pnc@guia.example, evaluador.ppc@guia.example
+        private void SeedGuia(ProyectoCalidad.Domain.Concrete.EFDbContext context)
+        {
+            ApplicationUser Usuario(string email, string rol, string nombre)
+            {
+                var u = new ApplicationUser { UserName = email, Email = email, EmailConfirmed = true, PasswordHash = new Microsoft.AspNet.Identity.PasswordHasher().HashPassword("Guia.2026"), SecurityStamp = Guid.NewGuid().ToString(), Nombre = nombre, Apellido = "Guía", Role = rol, IsActive = true, Estado = true, IsCoordinador = rol == "POSTULANTE", InstitucionPublicaID = 1 };
+                u.Roles.Add(new Microsoft.AspNet.Identity.EntityFramework.IdentityUserRole { UserId = u.Id, RoleId = context.Roles.First(r => r.Name == rol).Id });
+                context.Users.Add(u);
+                return u;
+            }
+            var postulante = Usuario("postulante@guia.example", "POSTULANTE", "Postulante");
+            var organismo = context.Organismos.Find(1);
+            foreach (var premioGuia in context.PremioGuias.Where(x => x.PremioID == 1 || x.PremioID == 2).ToList())
+            {
+                var ip = new InstitucionPostulante { InstitucionID = organismo.OrganismoID, InstitucionNombre = organismo.Nombre, PremioID = premioGuia.PremioID, PremioGuiaID = premioGuia.PremioGuiaID, UserID = postulante.Id, Estado = "PENDIENTE-VALIDACION", Email = organismo.Email, FechaCreacion = DateTime.Now, UltimaActualizacion = DateTime.Now };
+                context.InstitucionPostulantes.Add(ip);
+                foreach (var criterio in context.Criterios.Where(x => x.GuiaID == premioGuia.GuiaID).ToList())
+                    foreach (var sub in context.SubCriterios.Where(x => x.CriterioID == criterio.CriterioID).ToList())
+                        foreach (var ejemplo in context.Ejemplos.Where(x => x.SubCriterioID == sub.SubCriterioID).ToList())
+                            context.GuiaPostulantes.Add(new GuiaPostulantes { PremioID = premioGuia.PremioID, InstitucionPostulanteID = ip.InstitucionPostulanteID, GuiaID = premioGuia.GuiaID, CriterioID = criterio.CriterioID, CriterioNombre = criterio.Nombre, CriterioDescripcion = criterio.Descripcion, CriterioPonderacion = criterio.Ponderacion, CriterioCodigo = criterio.Codigo, SubCriterioID = sub.SubCriterioID, SubCriterioDescripcion = sub.Descripcion, SubCriterioPonderacion = sub.Ponderacion, SubCriterioCodigo = sub.Codigo, EjemploID = ejemplo.EjemploID, EmeploCodigo = ejemplo.Codigo, EmeploDescripcion = ejemplo.Descripcion });
+                var equipo = new EquipoEvaluador { InstitucionPostulanteID = ip.InstitucionPostulanteID, Estado = true };
+                context.EquiposEvaluadores.Add(equipo);
+                var evaluador = Usuario(premioGuia.PremioID == 1 ? "evaluador.pnc@guia.example" : "evaluador.ppc@guia.example", "EVALUADOR-EXTERNO", "Evaluador");
+                context.EvaluadoresPremio.Add(new EvaluadorPremio { UsuarioID = evaluador.Id, PremioID = premioGuia.PremioID, EquipoEvaluadorID = equipo.EquipoEvaluadorID, IsActive = true });
+            }
+            context.SaveChanges();
         }
     }
 }
