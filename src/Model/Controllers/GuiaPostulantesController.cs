@@ -728,6 +728,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                         if (!string.IsNullOrEmpty(enlace))
                         {
+                            evidencia = new Evidencia();
                             evidencia.Descripcion = "Url";
                             evidencia.EjemploID = guiapostulante.EjemploID;
                             evidencia.InstitucionPostulanteID = guiapostulante.InstitucionPostulanteID;

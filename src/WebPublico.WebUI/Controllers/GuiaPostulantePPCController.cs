@@ -509,6 +509,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     {
                         if (!string.IsNullOrEmpty(enlace))
                         {
+                            guardarEvidencia = new Evidencia();
                             guardarEvidencia.Descripcion = "Url";
                             guardarEvidencia.EjemploID = guiapostulante.EjemploID;
                             guardarEvidencia.InstitucionPostulanteID = guiapostulante.InstitucionPostulanteID;
