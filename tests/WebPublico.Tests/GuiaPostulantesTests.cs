@@ -46,6 +46,8 @@ public class GuiaPostulantesTests
         Assert.Equal(Pdf, await s.Cliente.GetByteArrayAsync(Guia + "VerMemoria?InstitucionPostulanteID=" + n));
         Assert.Equal(8, Regex.Matches(await s.Get(Guia + "GuiaInstitucion?InstitucionPostulanteID=" + n), "Editar ejemplo").Count);
         Assert.Contains("1.1.1 Ejemplo 1.1.1</li>", await s.Get(Guia + "VerFortalezas?InstitucionPostulanteID=" + n));
+        var postulante = await Entrar("postulante@guia.example");
+        Assert.Equal(8, Regex.Matches(await postulante.Get(Guia + "Index?InstitucionPostulanteID=" + n), "Editar ejemplo").Count);
     }
 
     [Fact]
