@@ -63,6 +63,11 @@ namespace WebPublico.WebUI.Controllers
         [AllowAnonymous]
         public ActionResult CrearRegistroOrganismo()
         {
+            ProvinciaDropDownList();
+            MunicipioDropDownList();
+            DireccionRegionalDropDownList();
+            SRSDropDownList();
+            DPSDropDownList();
             return View("EditarRegistroOrganismo", new RegistroOrganismo());
         }
         [AllowAnonymous]
@@ -72,12 +77,12 @@ namespace WebPublico.WebUI.Controllers
 
             if (institucionPostulante == null)
             {
-                return RedirectToAction("Perfil", "InstitucionPostulante", new { mensaje = "institucionNoExiste" });
+                return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, mensaje = "institucionNoExiste" });
             }
             RegistroOrganismo registroOrganismo = RegistroOrganismoRepository.GetrRegistroOrganismoById(institucionPostulante.InstitucionID);
             if (registroOrganismo == null)
             {
-                return RedirectToAction("Perfil", "InstitucionPostulante", new { mensaje = "institucionNoExiste" });
+                return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, mensaje = "institucionNoExiste" });
             }
             ProvinciaDropDownList(registroOrganismo.ProvinciaID);
             MunicipioDropDownList(registroOrganismo.MunicipioId);
@@ -108,7 +113,7 @@ namespace WebPublico.WebUI.Controllers
             organismo.TelefonoOrganismo1 = model.TelefonoOrganismo1;
             organismo.TelefonoOrganismo2 = model.TelefonoOrganismo2;
             organismo.RNC = model.RNC;
-            organismo.Sector = model.Sector.ToUpper();
+            organismo.Sector = model.Sector;
             organismo.Longitud = model.Longitud;
             organismo.FechaUltModificacion = model.FechaUltModificacion;
             organismo.FechaCierre = model.FechaCierre;
@@ -119,7 +124,7 @@ namespace WebPublico.WebUI.Controllers
             {
                 var mensajeTipo = "existe";
                 var mensaje = "Una institucíon con este numero de RNC: " + organismo.RNC + " ya existe";
-                return RedirectToAction("Register", "Account", new { premioActivo = "postulante", mensajeTipo = mensajeTipo, mensaje = mensaje, premioID = premioID });
+                return RedirectToAction("Register", "Account", new { perfil = "postulante", tipo = mensajeTipo, mensaje = mensaje, premioID = premioID });
             }
             //checando si existe un Codigo igual
             RegistroOrganismo checandoCodigo = RegistroOrganismoRepository.RegitroOrganismoLista.FirstOrDefault(x => x.CodigoCentroEducativo == organismo.CodigoCentroEducativo);
@@ -127,7 +132,7 @@ namespace WebPublico.WebUI.Controllers
             {
                 var mensajeTipo = "existe";
                 var mensaje = "Una institucíon con este código: " + organismo.CodigoCentroEducativo + " ya existe";
-                return RedirectToAction("Register", "Account", new { premioActivo = "postulante", mensajeTipo = mensajeTipo, mensaje = mensaje });
+                return RedirectToAction("Register", "Account", new { perfil = "postulante", tipo = mensajeTipo, mensaje = mensaje });
             }
 
             if (ModelState.IsValid)
@@ -170,7 +175,7 @@ namespace WebPublico.WebUI.Controllers
                     return RedirectToAction("Index", "Home", new { tipoMensaje = tipoMensaje, premioActivo = "postulante", mensaje = mensaje });
                 }
                 var mensajeTipo1 = "institucionRegistrada";
-                return RedirectToAction("Register", "Account", new { premioId = premioID, premioActivo = "Institución Registrada!", tipoMensaje = "success", admin = "postulante", mensaje = "La coordinación estará revisando los detalles, pronto recibirá un correo con los detalles de la revisión" });
+                return RedirectToAction("Register", "Account", new { premioId = premioID, premioActivo = "Institución Registrada!", tipo = "success", perfil = "postulante", mensaje = "La coordinación estará revisando los detalles, pronto recibirá un correo con los detalles de la revisión" });
             }
             else
             {
@@ -179,10 +184,10 @@ namespace WebPublico.WebUI.Controllers
                 {
                     var tipoMensaje = "error";
                     var mensaje = "Uno de los valores está incorrecto";
-                    return RedirectToAction("Register", "Account", new { premioActivo = "postulante", mensajeTipo = tipoMensaje, mensaje = mensaje, premioID = premioID });
+                    return RedirectToAction("Register", "Account", new { perfil = "postulante", tipo = tipoMensaje, mensaje = mensaje, premioID = premioID });
                 }
                 TempData["mensaje"] = "guardado";
-                return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = postulanteBuscado.InstitucionPostulanteID, mensajeTipo = "edicionCompleta" });
+                return RedirectToAction("Perfil", "InstitucionPostulante", new { id = postulanteBuscado.InstitucionPostulanteID, mensaje = "edicionCompleta" });
             }
         }
 

@@ -164,7 +164,7 @@ namespace WebPublico.WebUI.Controllers
             PremiosDropDownList(model.PremioID, false);
             InstitucionDropDownList(model.InstitucionNombre);
 
-            return View(model);
+            return View(new EditarInstitucionPostulanteView { InstitucionPostulante = model, PremioGuias = PremioGuiaRepository.PremioGuiaList.Where(x => x.PremioID == model.PremioID).ToList() });
         }
 
         public ActionResult Perfil(int id, string retorno, string mensaje, string tipo, string texto, int? premioID)

@@ -91,7 +91,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                 catch (Exception e)
                                 {
 
-                                    return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = InstitucionPostulanteID, mensaje = "Detalle: " + e.Message });
+                                    return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, mensaje = "Detalle: " + e.Message });
                                 }
                                 institucionpostulante.Estado = "PENDIENTE-VALIDACION-MEMORIA";
                                 InstitucionPostulanteRepostitory.CambiarEstado(institucionpostulante.InstitucionPostulanteID, institucionpostulante.Estado, User.Identity.GetUserId());
@@ -101,24 +101,24 @@ namespace ProyectoCalidad.WebUI.Controllers
                                 }
                                 catch (Exception)
                                 {
-                                    return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = InstitucionPostulanteID, title = "Alerta", alerttype = "warning", mensaje = "No se pudo actualizar el estado de la institución" });
+                                    return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, title = "Alerta", tipo = "warning", mensaje = "No se pudo actualizar el estado de la institución" });
                                 }
                                 
                             }
                             else
                             {
-                                return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = InstitucionPostulanteID, title = "Remisión fallida", alerttype = "error", mensaje = "La memoria no pudo ser guardada, por favor intentelo de nuevo o ponganse en contacto con la administración del premio" });
+                                return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, title = "Remisión fallida", tipo = "error", mensaje = "La memoria no pudo ser guardada, por favor intentelo de nuevo o ponganse en contacto con la administración del premio" });
                             }
 
                         }
                         else
                         {
-                            return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = InstitucionPostulanteID, title = "Archivo Inválido", alerttype = "error", mensaje = "El tipo de documento permitido es .pdf" });
+                            return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, title = "Archivo Inválido", tipo = "error", mensaje = "El tipo de documento permitido es .pdf" });
                         }
                     }
                     else
                     {
-                        return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = InstitucionPostulanteID, title = "Archivo Inválido", alerttype = "error", mensaje = "El archivo debe ser de 5 MB o menos" });
+                        return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, title = "Archivo Inválido", tipo = "error", mensaje = "El archivo debe ser de 5 MB o menos" });
                     }
 
 
@@ -129,10 +129,10 @@ namespace ProyectoCalidad.WebUI.Controllers
                     ModelState.AddModelError("", "El tipo de imagen seleccionado no es permitigo, por favor seleccione un tipo de imagen: JPG O PNG");
                 }
             } else {
-                return RedirectToAction("Perfil", "InstitucionPostulante", new {InstitucionPostulanteID = InstitucionPostulanteID});
+                return RedirectToAction("Perfil", "InstitucionPostulante", new {id = InstitucionPostulanteID});
             }
 
-            return RedirectToAction("Perfil", "InstitucionPostulante", new { InstitucionPostulanteID = InstitucionPostulanteID, title = "Remisión realizada!", alerttype = "success", mensaje = "Su memoria ha sido remitida para fines de validación" });
+            return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, title = "Remisión realizada!", tipo = "success", mensaje = "Su memoria ha sido remitida para fines de validación" });
 
 
         }

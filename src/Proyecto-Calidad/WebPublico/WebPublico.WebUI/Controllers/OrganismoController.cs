@@ -86,13 +86,13 @@ namespace WebPublico.WebUI.Controllers
 
             if (institucionPostulante == null)
             {
-                return RedirectToAction("Perfil", "InstitucionPostulante", new { message = "institucionNoExiste" });
+                return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, mensaje = "institucionNoExiste" });
             }
 
             var organismo = InstitucionPublicaRepository.GetInstitucionById(institucionPostulante.InstitucionID);
 
             if (organismo == null)
-                return RedirectToAction("Perfil", "InstitucionPostulante", new { message = "institucionNoExiste" });
+                return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, mensaje = "institucionNoExiste" });
 
             ProvinciaDropDownList(organismo.ProvinciaID);
             MunicipioDropDownList(organismo.MunicipioId);
@@ -133,7 +133,7 @@ namespace WebPublico.WebUI.Controllers
         [HttpPost]
         public ActionResult EditarOrganismo([Bind(Include = "Nombre, RNC, DireccionFisica, ClasificacionSectorEducativo, DireccionRegionalID, DistritoEducativoID, Sector," +
                                                             "ClasificacionSecotrSaludID, SRSID, DPSID, TelefonoOrganismo1, TelefonoOrganismo2, Email, Web, FuncionarioNombre, " +
-                                                            "FuncionarioApellido, FuncionarioCargo, ProvinciaID, MunicipioID, CodigoCentroEducativo, OrganismoID")] Organismo organismo, string vista)
+                                                            "FuncionarioApellido, FuncionarioCargo, ProvinciaID, MunicipioID, CodigoCentroEducativo, OrganismoID")] RegistroOrganismo organismo, string vista)
         {
             ViewBag.editar = "Editar";
             var isr = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionID == organismo.OrganismoID);
@@ -144,7 +144,7 @@ namespace WebPublico.WebUI.Controllers
             {
                 TempData["mensaje"] = "existe";
                 ViewBag.mensaje = "Una institucíon con este numero de RNC: " + organismo.RNC + " ya existe";
-                return RedirectToAction("Register", "Account", new { message = "postulante" });
+                return RedirectToAction("Register", "Account", new { perfil = "postulante" });
             }
 
             //Validar si existe una institucíon con este codigo de centro
@@ -153,7 +153,7 @@ namespace WebPublico.WebUI.Controllers
             {
                 TempData["mensaje"] = "existe";
                 ViewBag.mensaje = "Una institucíon con este código: " + organismo.CodigoCentroEducativo + " ya existe";
-                return RedirectToAction("Register", "Account", new { message = "postulante" });
+                return RedirectToAction("Register", "Account", new { perfil = "postulante" });
             }
                         
             if (ModelState.IsValid)
@@ -201,11 +201,11 @@ namespace WebPublico.WebUI.Controllers
 
                 //--redirecciono
                 TempData["mensaje"] = "guardado";
-                return RedirectToAction("Register", "Account", new { message = "postulante" });
+                return RedirectToAction("Register", "Account", new { perfil = "postulante" });
             }
 
             TempData["mensaje"] = "guardado";
-            return RedirectToAction("Perfil", "InstitucionPostulante", new { id = isr.InstitucionPostulanteID, message = "edicionCompleta" });
+            return RedirectToAction("Perfil", "InstitucionPostulante", new { id = isr.InstitucionPostulanteID, mensaje = "edicionCompleta" });
 
         }
 
