@@ -38,12 +38,12 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
         public ActionResult EvaluadoresInternos()
         {
-            var usuario = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADORES-INTERNOS").ToList();
+            var usuario = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADOR-INTERNO").ToList();
             return View(usuario);
         }
         public ActionResult EvaluadoresExternos()
         {
-            var usuarios = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADORES-EXTERNOS").ToList();
+            var usuarios = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADOR-EXTERNO").ToList();
             return View(usuarios);
         }
         public ActionResult PremioEvaluador(String UsuarioID)
@@ -70,6 +70,11 @@ namespace ProyectoCalidad.WebUI.Controllers
             }
 
             return View(premioEvaluador);
+        }
+
+        public ActionResult Inactivo()
+        {
+            return View();
         }
 
         public ActionResult CrearEvaluador(String UsuarioID)
@@ -153,7 +158,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                   where d.Estado == true
                                   orderby d.EquipoEvaluadorID
                                   select d;
-            ViewBag.EquipoPostulancionesID = new SelectList(equipoEvaluador, "EquipoPostulancionesID", "EquipoID", EquipoPostulacionSeleccionado);
+            ViewBag.EquipoPostulancionesID = new SelectList(equipoEvaluador, "EquipoEvaluadorID", "EquipoEvaluadorID", EquipoPostulacionSeleccionado);
         }
     }
 }
