@@ -164,7 +164,7 @@ namespace WebPublico.WebUI.Controllers
             PremiosDropDownList(model.PremioID, false);
             InstitucionDropDownList(model.InstitucionNombre);
 
-            return View(model);
+            return View(new EditarInstitucionPostulanteView { InstitucionPostulante = model, PremioGuias = PremioGuiaRepository.PremioGuiaList.Where(x => x.PremioID == model.PremioID).ToList() });
         }
 
         public ActionResult Perfil(int id, string retorno, string mensaje, string tipo, string texto, int? premioID)
@@ -841,7 +841,7 @@ namespace WebPublico.WebUI.Controllers
             }
             institucionPostulante.DireccionFisica = organismo.DireccionFisica;
             institucionPostulante.Telefono = organismo.TelefonoOrganismo1;
-            institucionPostulante.Telefono = organismo.TelefonoOrganismo2;
+            institucionPostulante.Telefono = organismo.TelefonoOrganismo2 ?? organismo.TelefonoOrganismo1;
             institucionPostulante.Email = organismo.Email;
             if (organismo.Sector != "Interno")
             {
