@@ -38,12 +38,12 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
         public ActionResult EvaluadoresInternos()
         {
-            var usuario = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADOR-INTERNO").ToList();
+            var usuario = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADORES-INTERNOS").ToList();
             return View(usuario);
         }
         public ActionResult EvaluadoresExternos()
         {
-            var usuarios = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADOR-EXTERNO").ToList();
+            var usuarios = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADORES-EXTERNOS").ToList();
             return View(usuarios);
         }
         public ActionResult PremioEvaluador(String UsuarioID)
