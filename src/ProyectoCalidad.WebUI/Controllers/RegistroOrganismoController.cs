@@ -113,7 +113,7 @@ namespace WebPublico.WebUI.Controllers
             organismo.TelefonoOrganismo1 = model.TelefonoOrganismo1;
             organismo.TelefonoOrganismo2 = model.TelefonoOrganismo2;
             organismo.RNC = model.RNC;
-            organismo.Sector = model.Sector;
+            organismo.Sector = model.Sector.ToUpper();
             organismo.Longitud = model.Longitud;
             organismo.FechaUltModificacion = model.FechaUltModificacion;
             organismo.FechaCierre = model.FechaCierre;

@@ -841,7 +841,7 @@ namespace WebPublico.WebUI.Controllers
             }
             institucionPostulante.DireccionFisica = organismo.DireccionFisica;
             institucionPostulante.Telefono = organismo.TelefonoOrganismo1;
-            institucionPostulante.Telefono = organismo.TelefonoOrganismo2 ?? organismo.TelefonoOrganismo1;
+            institucionPostulante.Telefono = organismo.TelefonoOrganismo2;
             institucionPostulante.Email = organismo.Email;
             if (organismo.Sector != "Interno")
             {
