@@ -13,5 +13,16 @@ namespace WebPublico.WebUI.Controllers
 {
     public partial class AccountController : Controller
     {
+        // POST: /Account/Login
+        [HttpPost]
+        [AllowAnonymous]
+        [ValidateAntiForgeryToken]
+        public async System.Threading.Tasks.Task<ActionResult> Login(LoginViewModel model, string password, string returnUrl)
+        {
+            if (await SignInManager.PasswordSignInAsync(model.Email, password, false, false) == SignInStatus.Success)
+                return Url.IsLocalUrl(returnUrl) ? Redirect(returnUrl) : (ActionResult)RedirectToAction("Index", "Home");
+            ViewBag.mensaje = new Mensajes { mensaje = "Inicio de sesión no válido", texto = "El correo o la contraseña no son correctos", tipo = "error" };
+            return View(model);
+        }
     }
 }

@@ -67,7 +67,7 @@ namespace WebPublico.WebUI.Controllers
                         }
                         ViewBag.exists = true;
                         ViewBag.perfil = perfil;
-                        return RedirectToAction("AgregarRol", new { IdUsuario = user.Id, RoleName = "POSTULANTE",premioID=premioID });
+                        return RedirectToAction("AgregarRol", new { id = user.Id, rolSeleccionado = "POSTULANTE",premioID=premioID });
                     }
                     else
                     {
@@ -104,7 +104,7 @@ namespace WebPublico.WebUI.Controllers
                         }
                         ViewBag.exists = true;
                         ViewBag.perfil = perfil;
-                        return RedirectToAction("AgregarRol", new { IdUsuario = user.Id, RoleName = "EVALUADOR-EXTERNO",premioID=premioID });
+                        return RedirectToAction("AgregarRol", new { id = user.Id, rolSeleccionado = "EVALUADOR-EXTERNO",premioID=premioID });
                     }
                     return View("RegistroEvaluador");
                 case "jurado":
@@ -134,7 +134,7 @@ namespace WebPublico.WebUI.Controllers
                         }
                         ViewBag.exists = true;
                         ViewBag.perfil = perfil;
-                        return RedirectToAction("AgregarRol", new { IdUsuario = user.Id, RoleName = "JURADO",premioID=premioID });
+                        return RedirectToAction("AgregarRol", new { id = user.Id, rolSeleccionado = "JURADO",premioID=premioID });
                     }
                     return View("RegistroJurado");
                 case "secretaria":
@@ -160,7 +160,7 @@ namespace WebPublico.WebUI.Controllers
                         }
                         ViewBag.exists = true;
                         ViewBag.perfil = perfil;
-                        return RedirectToAction("AgregarRol", new { IdUsuario = user.Id, RoleName = "SECRETARIA-JURADO",premioID=premioID });
+                        return RedirectToAction("AgregarRol", new { id = user.Id, rolSeleccionado = "SECRETARIA-JURADO",premioID=premioID });
                     }
                     return View("RegisterSecretaria");
                 default:

@@ -435,7 +435,7 @@ namespace WebPublico.WebUI.Controllers
                         TempData["mensaje"] = "usuarioCreado";
                         NuevoUsuarioCreadoEmail(user, premio.TipoPremio.Siglas);
 
-                        return RedirectToAction("Index", "Home", new { title = "Usuario Creado", texto = "Su usuario " + model.Role.ToUpper() + " se ha registrado correctamente, por favor revise su correo electrónico", type = "success" });
+                        return RedirectToAction("Index", "Home", new { mensaje = "Usuario Creado", texto = "Su usuario " + model.Role.ToUpper() + " se ha registrado correctamente, por favor revise su correo electrónico", tipo = "success" });
                     }
 
                     UnidadInternaParticipanteDropDownList(null);
