@@ -78,4 +78,97 @@ public class RegistroTests
         html = await s.Post("/Account/PreLogin", new Dictionary<string, string> { ["Email"] = NuevoCorreo() });
         Assert.Contains("No Existe", html);
     }
+
+    static readonly string WebRoot = Environment.GetEnvironmentVariable("WEB_ROOT") ?? Raiz(AppContext.BaseDirectory);
+    static string Raiz(string d) => Directory.Exists(Path.Combine(d, "src/WebPublico.WebUI")) ? Path.Combine(d, "src/WebPublico.WebUI") : Raiz(Path.GetDirectoryName(d.TrimEnd('/')));
+    static byte[] Pdf() => System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 " + Guid.NewGuid());
+    static string Texto(string html) => System.Net.WebUtility.HtmlDecode(html);
+
+    // Registers through the perfil's form (a fresh client), then signs in and asks to register again for the same award: the site answers "Rol ya Asignado" when the row for the award exists.
+    static async Task<(string html, string email, string otraVez)> RegistrarComo(string perfil, string role, int premioID, (string, string)[] mas, params (string, string, byte[])[] archivos)
+    {
+        var s = new Sitio(); var email = NuevoCorreo(perfil[..1]);
+        var html = await s.Enviar($"/Account/Register?premioID={premioID}&perfil={perfil}", "/Account/Register", Campos(email, role, premioID, mas), archivos);
+        await Ingresar(s, email);
+        return (Texto(html), email, Texto(await s.Get($"/Account/Register?premioID={premioID}&perfil={perfil}")));
+    }
+
+    [Fact]
+    public async Task RegistroDeEvaluador()
+    {
+        byte[] cv = Pdf(), etico = Pdf();
+        var (html, email, otraVez) = await RegistrarComo("evaluador", "EVALUADOR-EXTERNO", 1, new[] { ("IsEmpleado", "true"), ("LugarTrabajo", "MAP"), ("SectorTrabajo", "Público") },
+            ("curriculum", "cv.pdf", cv), ("etico", "etico.pdf", etico));
+        Assert.Contains("Usuario Creado", html);
+        Assert.Contains("Rol ya Asignado", otraVez);
+        var guardados = Directory.GetFiles(Path.Combine(WebRoot, "Usuarios/Documentos/cv")).Select(File.ReadAllBytes).ToList();
+        Assert.Contains(guardados, b => b.SequenceEqual(cv));
+        Assert.Contains(guardados, b => b.SequenceEqual(etico));
+        Assert.Matches("To: " + email + "\\s+Subject: Nuevo aspirante a evaluador inscrito", Sitio.Correos());
+    }
+
+    [Fact]
+    public async Task RegistroDeJurado()
+    {
+        var (html, _, otraVez) = await RegistrarComo("jurado", "JURADO", 2, new[] { ("Presidente", "true") });
+        Assert.Contains("Usuario Creado", html);
+        Assert.Contains("Rol ya Asignado", otraVez);
+        Assert.Contains("ya tiene presidente", await new Sitio().Get("/Account/Register?premioID=2&perfil=jurado"));
+    }
+
+    [Fact]
+    public async Task RegistroDeSecretaria()
+    {
+        var (html, _, otraVez) = await RegistrarComo("secretaria", "SECRETARIA-JURADO", 1, new (string, string)[0]);
+        Assert.Contains("Su usuario SECRETARIA-JURADO se ha registrado", html);
+        Assert.Contains("Rol ya Asignado", otraVez);
+    }
+
+    [Fact]
+    public async Task PostulanteQuePideOtroPerfilVaAAgregarRol()
+    {
+        var s = new Sitio();
+        await RegistrarPostulante(s);
+        await s.Get("/Account/Register?premioID=1&perfil=jurado");
+        Assert.Matches("^/Account/AgregarRol/[-0-9a-f]+\\?rolSeleccionado=JURADO&premioID=1$", s.Ultima.RequestMessage.RequestUri.PathAndQuery);
+    }
+
+    [Fact]
+    public async Task RegistroPIMP()
+    {
+        var s = new Sitio(); var email = NuevoCorreo("i");
+        var html = await s.Enviar("/Account/RegisterPIMP?role=postulante", "/Account/RegisterPIMP", Campos(email, "POSTULANTE", 3, ("OrganismoID", "4")));
+        Assert.Equal("/", s.Ultima.RequestMessage.RequestUri.AbsolutePath);
+        Assert.Contains(email, html);
+    }
+
+    [Fact]
+    public async Task ListasDependientes()
+    {
+        var s = new Sitio();
+        Assert.Contains("Distrito Nacional municipio 1", await s.Get("/Account/GetMunicipioList?provinciaId=1"));
+        Assert.Contains("Distrito 08-01", await s.Get("/Account/GetDistritosEducativosList?DireccionRegionalID=1"));
+    }
+
+    // No page of the site issues an e-mail confirmation token, so only the missing-argument path can be tried.
+    [Fact]
+    public async Task ConfirmarCorreoSinArgumentos()
+    {
+        Assert.Contains("<h1>Error</h1>", await new Sitio().Get("/Account/ConfirmEmail"));
+    }
+
+    [Fact]
+    public async Task ErroresDeRegistro()
+    {
+        var email = await RegistrarPostulante(new Sitio());
+        var s = new Sitio();
+        var html = Texto(await s.Enviar("/Account/Register?premioID=1&perfil=postulante", "/Account/Register", Campos(email, "POSTULANTE", 1, ("OrganismoID", "1"))));
+        Assert.Contains("Ya existe un usuario registrado con ese correo electrónico", html);
+        html = await s.Enviar("/Account/Register?premioID=1&perfil=postulante", "/Account/Register", Campos(NuevoCorreo(), "POSTULANTE", 1, ("OrganismoID", "1"), ("Password", "abcde")));
+        Assert.Contains("Passwords must be at least 6 characters.", html);
+        var evaluador = Campos(NuevoCorreo(), "EVALUADOR-EXTERNO", 1);
+        Assert.Contains("El tipo de documento permitido es .pdf", Texto(await s.Enviar("/Account/Register?premioID=1&perfil=evaluador", "/Account/Register", evaluador, ("curriculum", "cv.doc", Pdf()))));
+        Assert.Contains("Debe de subir su código ético firmado", Texto(await s.Enviar("/Account/Register?premioID=1&perfil=evaluador", "/Account/Register", evaluador, ("curriculum", "cv.pdf", Pdf()))));
+        Assert.Contains("Premio No encontrado", Texto(await s.Get("/Account/Register?premioID=999&perfil=postulante")));
+    }
 }
