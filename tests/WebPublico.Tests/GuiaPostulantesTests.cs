@@ -13,8 +13,7 @@ public class GuiaPostulantesTests
     internal static async Task<Sitio> Entrar(string email)
     {
         var s = new Sitio();
-        var html = await s.Post("/Account/PreLogin", new Dictionary<string, string> { ["Email"] = email });
-        await s.Post("/Account/Login", new Dictionary<string, string> { ["Email"] = email, ["Password"] = "Guia.2026", ["__RequestVerificationToken"] = Sitio.Token(html, "Login") });
+        await RegistroTests.Ingresar(s, email, "Guia.2026");
         return s;
     }
 
