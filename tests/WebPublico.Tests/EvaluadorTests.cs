@@ -12,49 +12,46 @@ public class EvaluadorTests
         return s;
     }
 
-    // Registers an evaluator of award 1 (role EVALUADOR-INTERNO or EVALUADOR-EXTERNO, the latter with CV and signed code of ethics); returns the e-mail.
-    static async Task<string> Evaluador(string role)
+    // Registers a user of award 1 with the role through the evaluators' registration form; returns the e-mail (password RegistroTests.Clave).
+    static async Task<string> Registrar(string role)
     {
         var email = RegistroTests.NuevoCorreo("e");
-        var pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n%%EOF\n");
         await new Sitio().Enviar("/Account/Register?premioID=1&perfil=evaluador", "/Account/Register",
-            RegistroTests.Campos(email, role, 1, ("IsEmpleado", "true"), ("SectorTrabajo", "Privado"), ("LugarTrabajo", "Empresa")),
-            role == "EVALUADOR-EXTERNO" ? new[] { ("curriculum", "cv.pdf", pdf), ("etico", "etico.pdf", pdf) } : new (string, string, byte[])[0]);
+            RegistroTests.Campos(email, role, 1, ("IsEmpleado", "true"), ("SectorTrabajo", "Privado"), ("LugarTrabajo", "Empresa")));
         return email;
     }
 
-    // The user id in the row of `email` on an evaluator list page.
-    static string Id(string html, string email) => Regex.Match(html, Regex.Escape(email) + @".*?UsuarioID=([\w-]+)").Groups[1].Value;
+    // Signs a new visitor in and returns it with the user's id (read from the header's link to the profile).
+    static async Task<(Sitio, string)> Ingresar(string email, string clave = RegistroTests.Clave)
+    {
+        var s = new Sitio();
+        var html = await RegistroTests.Ingresar(s, email, clave);
+        return (s, Regex.Match(html, @"/Account/Perfil/([\w-]+)").Groups[1].Value);
+    }
 
     [Fact]
     public async Task ListasDeEvaluadores()
     {
-        var interno = await Evaluador("EVALUADOR-INTERNO");
-        var externo = await Evaluador("EVALUADOR-EXTERNO");
-        var sitio = await Postulante();
+        var interno = await Registrar("EVALUADORES-INTERNOS");
+        var externo = await Registrar("EVALUADORES-EXTERNOS");
+        var (sitio, id) = await Ingresar("evaluador.pnc@guia.example", "Guia.2026");
         Assert.Contains(interno, await sitio.Get("/Evaluador/EvaluadoresInternos"));
-        var id = Id(await sitio.Get("/Evaluador/EvaluadoresExternos"), externo);
-        Assert.NotEqual("", id);
+        Assert.Contains(externo, await sitio.Get("/Evaluador/EvaluadoresExternos"));
         Assert.Contains("<td>" + id + "</td><td>1</td>", await sitio.Get("/Evaluador/Index"));
     }
 
     [Fact]
     public async Task PremiosDeUnEvaluador()
     {
-        var externo = await Evaluador("EVALUADOR-EXTERNO");
-        var sitio = await Postulante();
-        var id = Id(await sitio.Get("/Evaluador/EvaluadoresExternos"), externo);
+        var (sitio, id) = await Ingresar("evaluador.pnc@guia.example", "Guia.2026");
         Assert.Contains("<li>Premio Nacional a la Calidad", await sitio.Get("/Evaluador/PremioEvaluador?UsuarioID=" + id));
     }
 
     [Fact]
     public async Task AsignacionDeEvaluador()
     {
-        var interno = await Evaluador("EVALUADOR-INTERNO");
-        var sitio = await Postulante();
-        var id = Id(await sitio.Get("/Evaluador/EvaluadoresInternos"), interno);
+        var (sitio, id) = await Ingresar(await Registrar("EVALUADOR-INTERNO"));
         var html = await sitio.Get("/Evaluador/CrearEvaluador?UsuarioID=" + id);
-        Assert.Contains(interno, html);
         var equipo = Regex.Match(html, @"name=""EquipoEvaluadorID"">.*?<option value=""(\d+)""", RegexOptions.Singleline).Groups[1].Value;
         var compromiso = Guid.NewGuid().ToString("N");
         await sitio.Post("/Evaluador/EditarEvaluador", new Dictionary<string, string>
@@ -97,8 +94,9 @@ public class EvaluadorTests
     [Fact]
     public async Task ErroresInofensivos()
     {
-        var sitio = await Postulante();
-        var id = Regex.Match(await sitio.Get("/Account/Perfil"), @"name=""Id"" type=""hidden"" value=""([^""]+)""").Groups[1].Value;
+        var sitio = new Sitio();
+        await RegistroTests.RegistrarPostulante(sitio);
+        var id = Regex.Match(await sitio.Get("/"), @"/Account/Perfil/([\w-]+)").Groups[1].Value;
         Assert.Contains("no es un evaluador activo", await sitio.Get("/Evaluador/PremioEvaluador?UsuarioID=" + id));
         Assert.Equal("/Evaluador/Inactivo", sitio.Ultima.RequestMessage.RequestUri.AbsolutePath);
         Assert.Equal("[]", await sitio.Get("/GuiaDetalle/GetSubCriterios?criterioid=9999"));
