@@ -49,7 +49,7 @@ http {
   }
 }
 CONF
-nginx -p "$RUN" -e "$RUN/nginx-error.log" -c "$RUN/nginx.conf" &
+nginx -p "$RUN" -e "$RUN/nginx-error.log" -c "$RUN/nginx.conf" >/dev/null 2>&1 &
 echo $! >"$RUN/nginx.pid"
 
 # The first request starts the application and compiles the views.
