@@ -50,7 +50,6 @@ namespace Microsoft.AspNet.Identity
     public interface IRoleStore<TRole, in TKey> : IDisposable where TRole : class, IRole<TKey>
     {
         IQueryable<TRole> Roles { get; }
-        Task CreateAsync(TRole role);
     }
 
     public class IdentityResult
@@ -299,12 +298,6 @@ namespace Microsoft.AspNet.Identity
             return await UpdateAsync(user);
         }
 
-        public virtual async Task SendEmailAsync(TKey userId, string subject, string body)
-        {
-            var user = await Existing(userId);
-            if (EmailService != null) await EmailService.SendAsync(new IdentityMessage { Destination = user.Email, Subject = subject, Body = body });
-        }
-
         public void Dispose() { Store.Dispose(); }
     }
 
@@ -333,18 +326,6 @@ namespace Microsoft.AspNet.Identity
         protected IRoleStore<TRole, TKey> Store { get; private set; }
         public virtual IQueryable<TRole> Roles { get { return Store.Roles; } }
 
-        public virtual Task<bool> RoleExistsAsync(string roleName)
-        {
-            return Task.FromResult(Roles.ToList().Any(r => string.Equals(r.Name, roleName, StringComparison.OrdinalIgnoreCase)));
-        }
-
-        public virtual async Task<IdentityResult> CreateAsync(TRole role)
-        {
-            if (await RoleExistsAsync(role.Name)) return IdentityResult.Failed(string.Format("Name {0} is already taken.", role.Name));
-            await Store.CreateAsync(role);
-            return IdentityResult.Success;
-        }
-
         public void Dispose() { Store.Dispose(); }
     }
 
@@ -353,13 +334,6 @@ namespace Microsoft.AspNet.Identity
         public RoleManager(IRoleStore<TRole, string> store) : base(store) { }
     }
 
-    public static class RoleManagerExtensions
-    {
-        public static bool RoleExists<TRole, TKey>(this RoleManager<TRole, TKey> manager, string roleName) where TRole : class, IRole<TKey> where TKey : IEquatable<TKey>
-        { return manager.RoleExistsAsync(roleName).GetAwaiter().GetResult(); }
-        public static IdentityResult Create<TRole, TKey>(this RoleManager<TRole, TKey> manager, TRole role) where TRole : class, IRole<TKey> where TKey : IEquatable<TKey>
-        { return manager.CreateAsync(role).GetAwaiter().GetResult(); }
-    }
 
     public static class IdentityExtensions
     {

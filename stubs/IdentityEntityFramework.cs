@@ -65,7 +65,6 @@ namespace Microsoft.AspNet.Identity.EntityFramework
             return n;
         }
 
-        public override Task<int> SaveChangesAsync(CancellationToken cancellationToken) { return Task.FromResult(SaveChanges()); }
     }
 
     public class UserStore<TUser> : IUserStore<TUser> where TUser : IdentityUser
@@ -104,7 +103,6 @@ namespace Microsoft.AspNet.Identity.EntityFramework
         public RoleStore(DbContext context) { Context = context; }
         public DbContext Context { get; private set; }
         public IQueryable<TRole> Roles { get { return Context.Set<TRole>(); } }
-        public Task CreateAsync(TRole role) { Context.Set<TRole>().Add(role); return Task.FromResult(Context.SaveChanges()); }
         public void Dispose() { }
     }
 }

@@ -217,13 +217,8 @@ namespace Microsoft.AspNet.Identity.EntityFramework
         public MemorySet(Action<int> changed) { this.changed = changed; }
 
         public override T Add(T entity) { changed(MemoryStore.Add(entity)); return entity; }
-        public override IEnumerable<T> AddRange(IEnumerable<T> entities) { foreach (var e in entities.ToList()) Add(e); return entities; }
-        public override T Attach(T entity) { return Add(entity); }
         public override T Remove(T entity) { changed(MemoryStore.Remove(entity)); return entity; }
-        public override IEnumerable<T> RemoveRange(IEnumerable<T> entities) { foreach (var e in entities.ToList()) Remove(e); return entities; }
         public override T Find(params object[] keyValues) { return (T)MemoryStore.Find(typeof(T), keyValues); }
-        public override DbQuery<T> Include(string path) { return this; }
-        public override DbQuery<T> AsNoTracking() { return this; }
         public override string ToString() { return typeof(T).Name; }
 
         // Queries run by LINQ to Objects over a snapshot of the rows taken when they are enumerated.
