@@ -55,8 +55,9 @@ public class PerfilTests
     [Fact]
     public async Task VerPerfil()
     {
-        var (sitio, id) = await Postulante(2, coord: true);
-        var html = await sitio.Get($"/Account/Perfil?id={id}&premioID=1");
+        var (sitio, _) = await Postulante(2, coord: true);
+        var enlace = System.Text.RegularExpressions.Regex.Match(await sitio.Get("/"), @"<a id=""perfil"" href=""([^""]+)""").Groups[1].Value;
+        var html = await sitio.Get(System.Net.WebUtility.HtmlDecode(enlace));
         Assert.Contains("ANA P", html);
         Assert.Contains("POSTULANTE", html);
         Assert.Contains("id=\"coordinador\"", html);

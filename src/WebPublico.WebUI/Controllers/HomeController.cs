@@ -16,9 +16,11 @@ namespace WebPublico.WebUI.Controllers
         private IUsuariosRepository UsuarioRepository;
         private IInstitucionPublicaRepository OrganismoRepository;
         private readonly ITipoPremioRepository TipoPremioRepository;
+        private readonly IPostulanteRepository PostulanteRepository;
 
-        public HomeController(ITipoPremioRepository tipoPremioRepository, IUsuariosRepository usuarioRepository, IInstitucionPublicaRepository organismoRepository )
+        public HomeController(ITipoPremioRepository tipoPremioRepository, IUsuariosRepository usuarioRepository, IInstitucionPublicaRepository organismoRepository, IPostulanteRepository postulanteRepository)
         {
+            PostulanteRepository = postulanteRepository;
             this.UsuarioRepository = usuarioRepository;
             OrganismoRepository = organismoRepository;
             TipoPremioRepository = tipoPremioRepository;
@@ -87,6 +89,7 @@ namespace WebPublico.WebUI.Controllers
             Organismo Organismo = OrganismoRepository.GetInstitucionById(Usuario.InstitucionPublicaID);
 
             ViewBag.usuario = Usuario;
+            ViewBag.premioID = PostulanteRepository.Postulantes.Where(x => x.UserID == Usuario.Id).Select(x => (int?)x.PremioID).FirstOrDefault();
             return PartialView("_headerButton", Organismo);
         }
 

@@ -145,7 +145,7 @@ namespace WebPublico.WebUI.Migrations
             SeedGuia(context);
         }
 
-        // Un postulante con una postulación de la institución 1 al PNC (premio 1) y otra al PPC (premio 2), sus filas de guía
+        // Un postulante (con su fila Postulante del PNC, como la escribe Register) con una postulación de la institución 1 al PNC (premio 1) y otra al PPC (premio 2), sus filas de guía
         // como las genera InstitucionPostulanteController, y por postulación un equipo evaluador con su evaluador externo.
         // Cuentas (contraseña "Guia.2026"): postulante@guia.example, evaluador.pnc@guia.example, evaluador.ppc@guia.example
         private void SeedGuia(ProyectoCalidad.Domain.Concrete.EFDbContext context)
@@ -158,6 +158,7 @@ namespace WebPublico.WebUI.Migrations
                 return u;
             }
             var postulante = Usuario("postulante@guia.example", "POSTULANTE", "Postulante");
+            context.Postulantes.Add(new Postulante { PremioID = 1, UserID = postulante.Id, IsActive = true, IsManager = true });
             var organismo = context.Organismos.Find(1);
             foreach (var premioGuia in context.PremioGuias.Where(x => x.PremioID == 1 || x.PremioID == 2).ToList())
             {
