@@ -43,7 +43,10 @@ public class PostulacionTests
         var perfil = await s.Get("/InstitucionPostulante/Perfil/" + ip);
         Assert.Contains("<span id=\"estado\">PENDIENTE-VALIDACION</span> · CALLE 1 ·", perfil);
         Assert.Contains("ejemplos de la guía: <span id=\"guia\">8</span>", perfil);
-        Assert.NotEmpty(Directory.GetFiles(Path.Combine(Web, "Uploads/Documentos/Compromiso-Postulacion")));
+        var carta = await s.Cliente.GetAsync("InstitucionPostulante/VerCompromiso?InstitucionPostulanteID=" + ip);
+        Assert.Equal("application/pdf", carta.Content.Headers.ContentType.MediaType);
+        Assert.StartsWith("inline;", carta.Content.Headers.NonValidated["Content-Disposition"].ToString());
+        Assert.Equal(Pdf, await carta.Content.ReadAsByteArrayAsync());
         Assert.Equal(alUsuario + 1, Cuenta(email));
         Assert.Contains("To: award.national@awards.example", Sitio.Correos());
     }

@@ -883,7 +883,7 @@ namespace WebPublico.WebUI.Controllers
                                     {
                                         if (extension.ToUpper() == ".PDF")
                                         {
-                                            var uploadsFolder = Server.MapPath("~/Uploads/Documentos/Compromiso-Postulacion/");
+                                            var uploadsFolder = Server.MapPath("~/Uploads/Documentos/" + institucionPostulante.InstitucionNombre + "/Compromiso-Postulación/");
                                             Directory.CreateDirectory(uploadsFolder);
                                             path = Path.Combine(uploadsFolder, guid + ".pdf");
                                             institucionPostulante.RutaCartaCompromiso = guid + ".pdf";
