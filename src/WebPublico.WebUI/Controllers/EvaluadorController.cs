@@ -38,12 +38,12 @@ namespace ProyectoCalidad.WebUI.Controllers
         }
         public ActionResult EvaluadoresInternos()
         {
-            var usuario = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADORES-INTERNOS").ToList();
+            var usuario = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADOR-INTERNO").ToList();
             return View(usuario);
         }
         public ActionResult EvaluadoresExternos()
         {
-            var usuarios = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADORES-EXTERNOS").ToList();
+            var usuarios = UsuarioRepository.Usuarios.Where(x => x.Role == "EVALUADOR-EXTERNO").ToList();
             return View(usuarios);
         }
         public ActionResult PremioEvaluador(String UsuarioID)
@@ -106,7 +106,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             ViewBag.Title = "Editar evaluador";
             var evaluadorPremio = EvaluadorPremioRepository.GetEvaluadorPremioById(eID);
             PremiosActivosDropDownList(evaluadorPremio.PremioID);
-             EquipoEvaluadorDropDownList(evaluadorPremio.PremioID);
+             EquipoEvaluadorDropDownList(evaluadorPremio.EquipoEvaluadorID);
 
             return View(evaluadorPremio);
         }
