@@ -39,7 +39,7 @@ namespace WebPublico.WebUI.Controllers
             string name = "";
             string extension = "";
 
-            if (user == null)
+            if (user == null || user.Id != User.Identity.GetUserId())
             {
                 tipo = "error";
                 mensaje = "Usuario no existe";
@@ -72,6 +72,11 @@ namespace WebPublico.WebUI.Controllers
                         if (extension.ToUpper() == ".JPG" || extension.ToUpper() == ".JPEG" || extension.ToUpper() == ".PNG")
                         {
                             imagen.SaveAs(path1);
+                            user.Imagen = name + extension;
+                        }
+                        else
+                        {
+                            return RedirectToAction("Perfil", new { id = usuario.Id, premioID, mensaje = "Archivo Inválido", texto = "El tipo de imagen permitido es JPG o PNG", tipo = "error" });
                         }
                     }
                     else
@@ -363,7 +368,7 @@ namespace WebPublico.WebUI.Controllers
             {
                 TempData["mensaje"] = "error";
                 TempData["texto"] = "Hubo un error: " + ex.Message;
-                return RedirectToAction("Perfil", new { id = usuario.Id, premioID, mensaje = "Hubo un error: " + ex.Message, texto = "Operación Inválida", tipo = "success" });
+                return RedirectToAction("Perfil", new { id = usuario.Id, premioID, mensaje = "Hubo un error: " + ex.Message, texto = "Operación Inválida", tipo = "error" });
             }
             tipo = "success";
             mensaje = "Actualización exitosa";

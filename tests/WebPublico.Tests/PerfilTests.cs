@@ -62,6 +62,8 @@ public class PerfilTests
         Assert.Contains("POSTULANTE", html);
         Assert.Contains("id=\"coordinador\"", html);
         Assert.Contains("<li>", html.Substring(html.IndexOf("id=\"coordinador\"")));
+        // the same profile opened without an award
+        Assert.Contains("id=\"coordinador\"", await sitio.Get(System.Net.WebUtility.HtmlDecode(enlace).Split('?')[0]));
     }
 
     [Fact]
@@ -70,11 +72,14 @@ public class PerfilTests
         var (sitio, id) = await Postulante();
         var pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 cv " + id);
         var datos = Datos(id, "EVALUADOR-EXTERNO");
-        var html = await sitio.Enviar($"/Account/Perfil?id={id}&premioID=1", "/Account/EditUsuario", datos, ("curriculum", "cv.pdf", pdf));
+        var foto = System.Text.Encoding.ASCII.GetBytes("foto " + id);
+        var html = await sitio.Enviar($"/Account/Perfil?id={id}&premioID=1", "/Account/EditUsuario", datos, ("curriculum", "cv.pdf", pdf), ("imagen", "foto.png", foto));
         Assert.Contains("Actualizaci&#243;n exitosa", html);
         Assert.Contains("Luisa", html);
         var cv = System.Text.RegularExpressions.Regex.Match(html, @"id=""cv"" href=""([^""]+)""").Groups[1].Value;
         Assert.Equal(pdf, await sitio.Cliente.GetByteArrayAsync(cv.TrimStart('/')));
+        var imagen = System.Text.RegularExpressions.Regex.Match(html, @"id=""imagen"" src=""([^""]+)""").Groups[1].Value;
+        Assert.Equal(foto, await sitio.Cliente.GetByteArrayAsync(imagen.TrimStart('/')));
         Assert.Contains("To: " + datos["Email"] + "\nSubject: Nuevo aspirante a evaluador inscrito", Sitio.Correos().Replace("\r", ""));
     }
 

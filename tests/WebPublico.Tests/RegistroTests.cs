@@ -71,12 +71,16 @@ public class RegistroTests
     {
         var email = await RegistrarPostulante(new Sitio());
         var s = new Sitio();
-        Assert.Contains("POSTULANTE", await s.Post("/Account/PreLogin", new Dictionary<string, string> { ["Email"] = email }));
+        Assert.DoesNotContain("POSTULANTE", await s.Post("/Account/PreLogin", new Dictionary<string, string> { ["Email"] = email }));
         var html = await Ingresar(s, email, "otraClave");
         Assert.Contains("Inicio de sesión no válido", System.Net.WebUtility.HtmlDecode(html));
         Assert.Contains("/Account/PreLogin", html);
-        html = await s.Post("/Account/PreLogin", new Dictionary<string, string> { ["Email"] = NuevoCorreo() });
-        Assert.Contains("No Existe", html);
+        // an address with no account gets the same password page, and the same refusal
+        var otro = NuevoCorreo();
+        html = await s.Post("/Account/PreLogin", new Dictionary<string, string> { ["Email"] = otro });
+        Assert.DoesNotContain("No Existe", html);
+        Assert.Contains("name=\"password\"", html);
+        Assert.Contains("Inicio de sesión no válido", System.Net.WebUtility.HtmlDecode(await Ingresar(s, otro)));
     }
 
     static readonly string WebRoot = Environment.GetEnvironmentVariable("WEB_ROOT") ?? Raiz(AppContext.BaseDirectory);
@@ -140,6 +144,13 @@ public class RegistroTests
         var html = await s.Enviar("/Account/RegisterPIMP?role=postulante", "/Account/RegisterPIMP", Campos(email, "POSTULANTE", 3, ("OrganismoID", "4")));
         Assert.Equal("/", s.Ultima.RequestMessage.RequestUri.AbsolutePath);
         Assert.Contains(email, html);
+        // the form without a role lists every role; ADMIN is not one a visitor may take, and the name is required
+        var otro = new Sitio();
+        Assert.Contains(">ADMIN</option>", await otro.Get("/Account/RegisterPIMP"));
+        html = Texto(await otro.Enviar("/Account/RegisterPIMP", "/Account/RegisterPIMP", Campos(NuevoCorreo("i"), "ADMIN", 3, ("OrganismoID", "4"))));
+        Assert.Contains("El rol ADMIN no se puede solicitar al registrarse", html);
+        Assert.Contains("Es obligatorio suplir su nombre", await otro.Enviar("/Account/RegisterPIMP", "/Account/RegisterPIMP", Campos(NuevoCorreo("i"), "POSTULANTE", 3, ("Nombre", ""))));
+        Assert.Equal("/Account/RegisterPIMP", otro.Ultima.RequestMessage.RequestUri.AbsolutePath);
     }
 
     [Fact]
@@ -164,8 +175,10 @@ public class RegistroTests
         var s = new Sitio();
         var html = Texto(await s.Enviar("/Account/Register?premioID=1&perfil=postulante", "/Account/Register", Campos(email, "POSTULANTE", 1, ("OrganismoID", "1"))));
         Assert.Contains("Ya existe un usuario registrado con ese correo electrónico", html);
-        html = await s.Enviar("/Account/Register?premioID=1&perfil=postulante", "/Account/Register", Campos(NuevoCorreo(), "POSTULANTE", 1, ("OrganismoID", "1"), ("Password", "abcde")));
-        Assert.Contains("Passwords must be at least 6 characters.", html);
+        html = await s.Enviar("/Account/Register?premioID=1&perfil=postulante", "/Account/Register", Campos(NuevoCorreo(), "POSTULANTE", 1, ("OrganismoID", "1"), ("Password", "abcde"), ("ConfirmPassword", "abcde")));
+        Assert.Contains("La contraseña Password debe ser al menos de 6 caracteres.", Texto(html));
+        html = await s.Enviar("/Account/Register?premioID=1&perfil=postulante", "/Account/Register", Campos(NuevoCorreo(), "POSTULANTE", 1, ("OrganismoID", "1"), ("Nombre", "")));
+        Assert.Contains("Es obligatorio suplir su nombre", html);
         var evaluador = Campos(NuevoCorreo(), "EVALUADOR-EXTERNO", 1);
         Assert.Contains("El tipo de documento permitido es .pdf", Texto(await s.Enviar("/Account/Register?premioID=1&perfil=evaluador", "/Account/Register", evaluador, ("curriculum", "cv.doc", Pdf()))));
         Assert.Contains("Debe de subir su código ético firmado", Texto(await s.Enviar("/Account/Register?premioID=1&perfil=evaluador", "/Account/Register", evaluador, ("curriculum", "cv.pdf", Pdf()))));

@@ -3,6 +3,8 @@ using Microsoft.AspNet.Identity;
 
 namespace WebPublico.WebUI.Controllers {
     public partial class AccountController : System.Web.Mvc.Controller {
+        // Los roles que los formularios de registro ofrecen a quien se registra (ADMIN no).
+        private static readonly string[] RolesDeRegistro = { "POSTULANTE", "EVALUADOR-EXTERNO", "COORDINADOR-EVALUADOR-EXTERNO", "EVALUADOR-INTERNO", "JURADO", "SECRETARIA-JURADO", "SECRETARIA COMISION" };
         private void InstitucionPostulanteAllDropDownList(object InstitucionSeleccionada = null) {
             var querrys = from i in InstitucionPublicaRepository.Instituciones
                           where i.Estado == "ACEPTADA"

@@ -60,11 +60,11 @@ namespace WebPublico.WebUI.Controllers {
                 ViewBag.editar = editar;
                 //pregunta si el premio es premio nacional calidad o si el sector de la institucion no es interno
                 var premio = PremioRepository.GetPremioGetById(premioID);
-                if (premio.TipoPremio.Siglas == "PNC" || institucion.Sector!="Interno") {
+                if ((premio != null && premio.TipoPremio.Siglas == "PNC") || institucion.Sector!="Interno") {
                     InstitucionPostulanteDropDownList(user.InstitucionPublicaID); //seleccionador de institucion publica
                 }
                 //pregunta si el premio es PIMP o si el sector de la institucion es interno
-                if (premio.TipoPremio.Siglas == "PIMP" || institucion.Sector=="Interno") {
+                if ((premio != null && premio.TipoPremio.Siglas == "PIMP") || institucion.Sector=="Interno") {
                     UnidadInternaParticipanteDropDownList(user.InstitucionPublicaID);
                 }
                 ViewBag.coordinador = true;//usuario coordinador

@@ -5,6 +5,7 @@ using ProyectoCalidad.Domain.Abstract;
 using ProyectoCalidad.Domain.Concrete;
 using ProyectoCalidad.Domain.Entities;
 using System.Data.Entity;
+using System.Collections.Generic;
 using System.Data.Entity.Validation;
 using System.Linq;
 using System.Security.Claims;
@@ -119,21 +120,22 @@ namespace WebPublico.WebUI.Controllers
         [AllowAnonymous]
         public ActionResult PreLogin(string Email)
         {
+            // Antes de la contraseña no se dice si la cuenta existe ni qué roles tiene: la misma página para todo correo.
             var user = UserManager.FindByEmail(Email);
             Mensajes msj = new Mensajes();
             if (user == null)
             {
-                msj.mensaje = "No Existe";
-                msj.texto = "La cuenta con el correo: " + Email + " no existe";
-                msj.tipo = "error";
+                msj.mensaje = "";
+                msj.texto = "";
+                msj.tipo = "";
                 ViewBag.mensaje = msj;
-                return View("Login", new LoginViewModel());
+                ViewBag.roles = new List<string>();
+                return View(new LoginViewModel { Email = Email });
             }
             else
             {
                 LoginViewModel model = new LoginViewModel { Email = user.Email };
-                var roles = UserManager.GetRoles(user.Id).ToList();
-                ViewBag.roles = roles;
+                ViewBag.roles = new List<string>();
                 msj.mensaje = "";
                 msj.texto = "";
                 msj.tipo = "";
@@ -145,19 +147,20 @@ namespace WebPublico.WebUI.Controllers
         [AllowAnonymous]
         public ActionResult Login(string returnUrl, string userID, string mensaje, string texto, string tipo)
         {
-            var user = usuariosRepository.GetUsuariosById(userID);
+            // el correo de la cuenta solo se muestra a quien ya la tiene abierta
+            var user = userID == User.Identity.GetUserId() ? usuariosRepository.GetUsuariosById(userID) : null;
             Mensajes msj = new Mensajes();
             msj.texto = texto;
             msj.mensaje = mensaje;
             msj.tipo = tipo;
             ViewBag.mensaje = msj;
+            ViewBag.ReturnUrl = returnUrl;
             if (user != null)
             {
                 LoginViewModel model = new LoginViewModel { Email = user.Email };
                 return View(model);
             }
 
-            ViewBag.ReturnUrl = returnUrl;
             return View();
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Threading.Tasks;
@@ -24,8 +25,10 @@ namespace WebPublico.WebUI.Controllers
         [ValidateAntiForgeryToken]
         public async Task<ActionResult> RegisterPIMP(RegisterViewModel model, HttpPostedFileBase imagen, HttpPostedFileBase curriculum)
         {
-            ModelState.Clear();
-
+            // La imagen llega como archivo y los datos de trabajo son solo de evaluadores: esos no se validan aquí.
+            foreach (var campo in new[] { "Imagen", "SectorTrabajo", "LugarTrabajo" }) ModelState.Remove(campo);
+            if (!RolesDeRegistro.Contains(model.Role))
+                ModelState.AddModelError("Role", "El rol " + model.Role + " no se puede solicitar al registrarse");
 
             if (ModelState.IsValid)
             {
@@ -52,6 +55,8 @@ namespace WebPublico.WebUI.Controllers
                             };
                             string gui = System.Guid.NewGuid().ToString();
                             string path = Server.MapPath("~/Usuarios/Imagenes/" + model.NumeroDocumentoIdentidad);
+                            if (!Path.GetFullPath(path).StartsWith(Server.MapPath("~/Usuarios/Imagenes") + Path.DirectorySeparatorChar))
+                                return RedirectToAction("RegisterPIMP", "Account");
                             Directory.CreateDirectory(path);
                             var extension = Path.GetExtension(imagen.FileName);
                             imagenGuardar = Path.Combine(path, gui + extension);
@@ -59,6 +64,10 @@ namespace WebPublico.WebUI.Controllers
                             if (extension.ToUpper() == ".JPG" || extension.ToUpper() == ".JPEG" || extension.ToUpper() == ".PNG")
                             {
                                 imagen.SaveAs(imagenGuardar);
+                            }
+                            else
+                            {
+                                imagenGuardar = Server.MapPath("~/Usuarios/Imagenes/Default.jpg");
                             }
                         }
                         else
@@ -81,12 +90,14 @@ namespace WebPublico.WebUI.Controllers
                                 FileName = Path.GetFileName(curriculum.FileName),
                                 Extension = Path.GetExtension(curriculum.FileName)
                             };
-                            model.Files = new List<FilePath>
+                            model.Files = new List<FilePath>(model.Files ?? new List<FilePath>())
                             {
                                 file2
                             };
                             string guid = System.Guid.NewGuid().ToString();
                             string path = Server.MapPath("~/Usuarios/Documentos/cv/" + model.NumeroDocumentoIdentidad);
+                            if (!Path.GetFullPath(path).StartsWith(Server.MapPath("~/Usuarios/Documentos/cv") + Path.DirectorySeparatorChar))
+                                return RedirectToAction("RegisterPIMP", "Account");
                             Directory.CreateDirectory(path);
                             var extension = Path.GetExtension(curriculum.FileName);
                             curriculumGuardar = Path.Combine(path, guid + extension);
@@ -195,8 +206,10 @@ namespace WebPublico.WebUI.Controllers
 
                     return View(model);
                 }
-                catch (DbEntityValidationException)
+                catch (DbEntityValidationException dbEx)
                 {
+                    foreach (var error in dbEx.EntityValidationErrors.SelectMany(x => x.ValidationErrors))
+                        ModelState.AddModelError(error.PropertyName, error.ErrorMessage);
                 }
             }
 

@@ -71,6 +71,9 @@ namespace WebPublico.WebUI.Controllers
         {
             Mensajes nuevoMensaje = new Mensajes();
 
+            // solo el propio usuario, y solo un rol de los que se piden al registrarse
+            if (model.UsuarioID != User.Identity.GetUserId() || !RolesDeRegistro.Contains(model.RoleSeleccionado))
+                return RedirectToAction("Index", "Home", new { mensaje = "Permiso Denegado", texto = "No puede agregar ese rol a esa cuenta", tipo = "error" });
 
             if (!UserManager.GetRoles(model.UsuarioID).Contains(model.RoleSeleccionado))
             {
@@ -298,7 +301,7 @@ namespace WebPublico.WebUI.Controllers
         [ChildActionOnly]
         public ActionResult CambiarRol(string id, int? premioId)
         {
-            ViewBag.roles = UserManager.GetRolesAsync(id);
+            ViewBag.roles = UserManager.GetRoles(id);
 
             CambiarRolViewModel link = new CambiarRolViewModel
             {
@@ -313,6 +316,8 @@ namespace WebPublico.WebUI.Controllers
         public ActionResult CambiarRolPost(CambiarRolViewModel model)
         {
             var usuario = UserManager.FindById(model.UserId);
+            if (model.UserId != User.Identity.GetUserId() || !UserManager.GetRoles(model.UserId).Contains(model.RoleToAssign))
+                return RedirectToAction("Index", "Home", new { mensaje = "Permiso Denegado", texto = "Solo puede cambiar a un rol que tiene asignado", tipo = "error" });
             usuario.Role = model.RoleToAssign;
             try
             {

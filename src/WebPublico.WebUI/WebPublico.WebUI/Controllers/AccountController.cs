@@ -31,7 +31,8 @@ namespace WebPublico.WebUI.Controllers
 
             var premio = PremioRepository.GetPremioGetById(premioID);
 
-            ModelState.Clear();
+            // La imagen llega como archivo y los datos de trabajo son solo de evaluadores: esos no se validan aquí.
+            foreach (var campo in new[] { "Imagen", "SectorTrabajo", "LugarTrabajo" }) ModelState.Remove(campo);
 
             if (ModelState.IsValid)
             {
@@ -93,7 +94,7 @@ namespace WebPublico.WebUI.Controllers
                     NumeroDocumentoIdentidad = model.NumeroDocumentoIdentidad,
                     Telefono = model.Telefono,
                     TelefonoSecundario = model.TelefonoSecundario,
-                    Genero = model.Genero.ToUpper(),
+                    Genero = string.IsNullOrWhiteSpace(model.Genero) ? null : model.Genero.ToUpper(),
                     Estado = model.Estado,
                     Role = model.Role.ToUpper(),
                     Files = model.Files,
@@ -108,8 +109,8 @@ namespace WebPublico.WebUI.Controllers
                     Extension = model.Extension
                 };
 
-                //if the file is null them the path is the default image
-                if (imagen == null)
+                //if the file is null or was not saved them the path is the default image
+                if (imagen == null || !System.IO.File.Exists(path))
                     user.Imagen = "Default.jpg";
                 else
                     user.Imagen = nombre + extension;
@@ -439,7 +440,7 @@ namespace WebPublico.WebUI.Controllers
                     }
 
                     UnidadInternaParticipanteDropDownList(null);
-                    switch (user.Role)
+                    switch (user.Role.ToLower())
                     {
                         case "postulante":
                             RolePostulanteDropDownList(1, null);
@@ -474,7 +475,8 @@ namespace WebPublico.WebUI.Controllers
                 catch (DbEntityValidationException dbEx)
                 {
                     var msg = dbEx.EntityValidationErrors;
-
+                    foreach (var error in msg.SelectMany(x => x.ValidationErrors))
+                        ModelState.AddModelError(error.PropertyName, error.ErrorMessage);
                 }
             }
 
