@@ -69,7 +69,7 @@ public class EvaluadorTests
         var equipo = Regex.Matches(Regex.Match(html, @"name=""EquipoEvaluadorID"">.*?</select>", RegexOptions.Singleline).Value, @"value=""(\d+)""").Last().Groups[1].Value;
         var compromiso = Guid.NewGuid().ToString("N");
         await sitio.Post("/Evaluador/EditarEvaluador", new Dictionary<string, string>
-            { ["EvaluadorPremioID"] = "0", ["UsuarioID"] = id, ["PremioID"] = "2", ["EquipoEvaluadorID"] = equipo, ["compromiso"] = compromiso });
+            { ["EvaluadorPremioID"] = "0", ["UsuarioID"] = id, ["PremioID"] = "2", ["EquipoEvaluadorID"] = equipo, ["compromiso"] = compromiso, ["__RequestVerificationToken"] = Sitio.Token(html, "EditarEvaluador") });
         Assert.Equal("/", sitio.Ultima.RequestMessage.RequestUri.AbsolutePath);
         var eID = Regex.Match(await sitio.Get("/Evaluador/Index"), compromiso + @"</td><td><a href=""/Evaluador/EditarEvaluador\?eID=(\d+)").Groups[1].Value;
         html = await sitio.Get("/Evaluador/EditarEvaluador?eID=" + eID);

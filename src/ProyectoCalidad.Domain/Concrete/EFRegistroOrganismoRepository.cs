@@ -34,6 +34,10 @@ namespace ProyectoCalidad.Domain.Concrete
                     dbEntry.Estado = registroOrganismo.Estado;
                     dbEntry.Sector = registroOrganismo.Sector;
                     dbEntry.ClasificacionSectorEducativo = registroOrganismo.ClasificacionSectorEducativo;
+                    dbEntry.CodigoCentroEducativo = registroOrganismo.CodigoCentroEducativo;
+                    dbEntry.DireccionRegionalID = registroOrganismo.DireccionRegionalID;
+                    dbEntry.SRSID = registroOrganismo.SRSID;
+                    dbEntry.DPSID = registroOrganismo.DPSID;
                     dbEntry.DireccionFisica = registroOrganismo.DireccionFisica;
                     dbEntry.TelefonoOrganismo1 = registroOrganismo.TelefonoOrganismo1;
                     dbEntry.TelefonoOrganismo2 = registroOrganismo.TelefonoOrganismo2;

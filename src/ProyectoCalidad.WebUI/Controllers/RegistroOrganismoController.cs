@@ -97,23 +97,32 @@ namespace WebPublico.WebUI.Controllers
         [HttpPost]
         public ActionResult EditarRegistroOrganismo(RegistroOrganismo model, int premioID)
         {
+            // una institución ya registrada solo la edita quien pertenece a ella
+            if (model.OrganismoID != 0 && InstitucionPublicaRepository.GetOrganismoByUserId(User.Identity.GetUserId())?.OrganismoID != model.OrganismoID)
+            {
+                return RedirectToAction("Index", "Home", new { mensaje = "Permiso Denegado", texto = "Solo puede editar la institución a la que pertenece", tipo = "error" });
+            }
             RegistroOrganismo organismo = new RegistroOrganismo();
             organismo.OrganismoID = model.OrganismoID;
-            organismo.Nombre = model.Nombre.ToUpper();
-            organismo.FuncionarioNombre = model.FuncionarioNombre.ToUpper();
-            organismo.FuncionarioApellido = model.FuncionarioApellido.ToUpper();
+            organismo.Nombre = model.Nombre?.ToUpper();
+            organismo.FuncionarioNombre = model.FuncionarioNombre?.ToUpper();
+            organismo.FuncionarioApellido = model.FuncionarioApellido?.ToUpper();
             organismo.Email = model.Email;
-            organismo.DireccionFisica = model.DireccionFisica.ToUpper();
+            organismo.DireccionFisica = model.DireccionFisica?.ToUpper();
             if (!string.IsNullOrEmpty(model.ClasificacionSectorEducativo))
                 organismo.ClasificacionSectorEducativo = model.ClasificacionSectorEducativo.ToUpper();
             organismo.FechaCreacion = model.FechaCreacion;
-            organismo.FuncionarioCargo = model.FuncionarioCargo.ToUpper();
+            organismo.FuncionarioCargo = model.FuncionarioCargo?.ToUpper();
             organismo.MunicipioId = model.MunicipioId;
             organismo.ProvinciaID = model.ProvinciaID;
             organismo.TelefonoOrganismo1 = model.TelefonoOrganismo1;
             organismo.TelefonoOrganismo2 = model.TelefonoOrganismo2;
             organismo.RNC = model.RNC;
-            organismo.Sector = model.Sector.ToUpper();
+            organismo.CodigoCentroEducativo = model.CodigoCentroEducativo;
+            organismo.DireccionRegionalID = model.DireccionRegionalID;
+            organismo.SRSID = model.SRSID;
+            organismo.DPSID = model.DPSID;
+            organismo.Sector = model.Sector?.ToUpper();
             organismo.Longitud = model.Longitud;
             organismo.FechaUltModificacion = model.FechaUltModificacion;
             organismo.FechaCierre = model.FechaCierre;
@@ -132,7 +141,7 @@ namespace WebPublico.WebUI.Controllers
             {
                 var mensajeTipo = "existe";
                 var mensaje = "Una institucíon con este código: " + organismo.CodigoCentroEducativo + " ya existe";
-                return RedirectToAction("Register", "Account", new { perfil = "postulante", tipo = mensajeTipo, mensaje = mensaje });
+                return RedirectToAction("Register", "Account", new { perfil = "postulante", tipo = mensajeTipo, mensaje = mensaje, premioID = premioID });
             }
 
             if (ModelState.IsValid)
@@ -186,8 +195,8 @@ namespace WebPublico.WebUI.Controllers
                     var mensaje = "Uno de los valores está incorrecto";
                     return RedirectToAction("Register", "Account", new { perfil = "postulante", tipo = tipoMensaje, mensaje = mensaje, premioID = premioID });
                 }
-                TempData["mensaje"] = "guardado";
-                return RedirectToAction("Perfil", "InstitucionPostulante", new { id = postulanteBuscado.InstitucionPostulanteID, mensaje = "edicionCompleta" });
+                TempData["mensaje"] = "error";
+                return RedirectToAction("Perfil", "InstitucionPostulante", new { id = postulanteBuscado.InstitucionPostulanteID, mensaje = "Uno de los valores está incorrecto", tipo = "error" });
             }
         }
 

@@ -51,7 +51,7 @@ namespace ProyectoCalidad.WebUI.Controllers
             var usuario = UsuarioRepository.GetUsuariosById(UsuarioID);
             var premioEvaluador = new List < ProyectoCalidad.Domain.Entities.Premio>();
 
-            switch (usuario.Role)
+            switch (usuario?.Role)
             {
 
               case "EVALUADOR-INTERNO":
@@ -105,6 +105,10 @@ namespace ProyectoCalidad.WebUI.Controllers
             
             ViewBag.Title = "Editar evaluador";
             var evaluadorPremio = EvaluadorPremioRepository.GetEvaluadorPremioById(eID);
+            if (evaluadorPremio == null)
+            {
+                return RedirectToAction("Index");
+            }
             PremiosActivosDropDownList(evaluadorPremio.PremioID);
              EquipoEvaluadorDropDownList(evaluadorPremio.EquipoEvaluadorID);
 
@@ -115,9 +119,9 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         [Authorize]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditarEvaluador(EvaluadorPremio evaluadorPremio)
         {
-            ModelState.Clear();
             evaluadorPremio.IsActive = false;
             if (ModelState.IsValid)
             { 
@@ -127,9 +131,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             {
 
                 PremiosActivosDropDownList(evaluadorPremio.PremioID);
-                EquipoEvaluadorDropDownList(evaluadorPremio);
+                EquipoEvaluadorDropDownList(evaluadorPremio.EquipoEvaluadorID);
                
-                return RedirectToAction("EditarEvaluador");
+                return View(evaluadorPremio);
             }
 
             return RedirectToAction("Index","Home");

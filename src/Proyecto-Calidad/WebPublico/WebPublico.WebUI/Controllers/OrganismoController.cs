@@ -68,6 +68,10 @@ namespace WebPublico.WebUI.Controllers
             var user = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
 
             var organismo = InstitucionPublicaRepository.GetInstitucionById(user.InstitucionPublicaID);
+            if (organismo == null)
+            {
+                return RedirectToAction("Index", "Home", new { mensaje = "Institución no encontrada", texto = "No está vinculado a una institución", tipo = "error" });
+            }
             IQueryable<InstitucionPostulante> postulantes = InstitucionPostulanteRepository.GetAllInstitucionPostulanteByOrganismoId(organismo.OrganismoID);
 
             var organismoVM = new OrganismoViewModel()
@@ -131,16 +135,22 @@ namespace WebPublico.WebUI.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditarOrganismo([Bind(Include = "Nombre, RNC, DireccionFisica, ClasificacionSectorEducativo, DireccionRegionalID, DistritoEducativoID, Sector," +
                                                             "ClasificacionSecotrSaludID, SRSID, DPSID, TelefonoOrganismo1, TelefonoOrganismo2, Email, Web, FuncionarioNombre, " +
                                                             "FuncionarioApellido, FuncionarioCargo, ProvinciaID, MunicipioID, CodigoCentroEducativo, OrganismoID")] RegistroOrganismo organismo, string vista)
         {
             ViewBag.editar = "Editar";
+            // una institución ya registrada solo la edita quien pertenece a ella
+            if (organismo.OrganismoID != 0 && organismo.OrganismoID != UsuarioRepository.GetUsuariosById(User.Identity.GetUserId()).InstitucionPublicaID)
+            {
+                return RedirectToAction("Index", "Home", new { mensaje = "Permiso Denegado", texto = "Solo puede editar la institución a la que pertenece", tipo = "error" });
+            }
             var isr = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionID == organismo.OrganismoID);
 
             //Validar si existe una institucion con el RNC 
-            var institucionPublica = InstitucionPublicaRepository.Instituciones.FirstOrDefault(x => x.RNC == organismo.RNC);
-            if (institucionPublica != null && institucionPublica.OrganismoID == 0)
+            var institucionPublica = InstitucionPublicaRepository.Instituciones.FirstOrDefault(x => x.RNC == organismo.RNC && x.OrganismoID != organismo.OrganismoID);
+            if (institucionPublica != null)
             {
                 TempData["mensaje"] = "existe";
                 ViewBag.mensaje = "Una institucíon con este numero de RNC: " + organismo.RNC + " ya existe";
@@ -148,8 +158,8 @@ namespace WebPublico.WebUI.Controllers
             }
 
             //Validar si existe una institucíon con este codigo de centro
-            var institucionPublica2 = InstitucionPublicaRepository.Instituciones.FirstOrDefault(x => x.CodigoCentroEducativo == organismo.CodigoCentroEducativo);
-            if (institucionPublica2 != null && institucionPublica2.OrganismoID == 0)
+            var institucionPublica2 = InstitucionPublicaRepository.Instituciones.FirstOrDefault(x => x.CodigoCentroEducativo == organismo.CodigoCentroEducativo && x.OrganismoID != organismo.OrganismoID);
+            if (institucionPublica2 != null && !String.IsNullOrEmpty(institucionPublica2.CodigoCentroEducativo))
             {
                 TempData["mensaje"] = "existe";
                 ViewBag.mensaje = "Una institucíon con este código: " + organismo.CodigoCentroEducativo + " ya existe";
@@ -204,8 +214,12 @@ namespace WebPublico.WebUI.Controllers
                 return RedirectToAction("Register", "Account", new { perfil = "postulante" });
             }
 
-            TempData["mensaje"] = "guardado";
-            return RedirectToAction("Perfil", "InstitucionPostulante", new { id = isr.InstitucionPostulanteID, mensaje = "edicionCompleta" });
+            TempData["mensaje"] = "error";
+            if (isr == null)
+            {
+                return RedirectToAction("Register", "Account", new { perfil = "postulante", tipo = "error", mensaje = "Uno de los valores está incorrecto" });
+            }
+            return RedirectToAction("Perfil", "InstitucionPostulante", new { id = isr.InstitucionPostulanteID, mensaje = "Uno de los valores está incorrecto", tipo = "error" });
 
         }
 
