@@ -148,9 +148,6 @@ public class InstitucionesTests
         await p.Get("/Organismo/EditarOrganismoByOrganismoId?siglas=PNC");
         Assert.EndsWith("/Organismo/Perfil?siglas=PNC", p.Ultima.RequestMessage.RequestUri.ToString());
         // a user with no institution (a jury member) opens the institution's profile
-        var (jurado, correo) = (new Sitio(), RegistroTests.NuevoCorreo("j"));
-        await jurado.Enviar("/Account/Register?premioID=1&perfil=jurado", "/Account/Register", RegistroTests.Campos(correo, "JURADO", 1));
-        await RegistroTests.Ingresar(jurado, correo);
-        Assert.Contains("No está vinculado a una institución", System.Net.WebUtility.HtmlDecode(await jurado.Get("/Organismo/Perfil?siglas=PNC")));
+        Assert.Contains("No está vinculado a una institución", System.Net.WebUtility.HtmlDecode(await (await RegistroTests.Jurado()).Get("/Organismo/Perfil?siglas=PNC")));
     }
 }

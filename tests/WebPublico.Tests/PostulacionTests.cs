@@ -20,10 +20,10 @@ public class PostulacionTests
         return s;
     }
 
-    // The coordinator applies with the award's guide and a signed commitment; returns the application's id (0 when it lands elsewhere).
-    internal static async Task<int> Postular(Sitio s, int premio)
+    // The coordinator applies with the award's guide and a signed commitment (or sends the form of `pagina`); returns the application's id (0 when it lands elsewhere).
+    internal static async Task<int> Postular(Sitio s, int premio, string pagina = null)
     {
-        var form = await s.Get("/InstitucionPostulante/CrearInstitucionPostulante?premioID=" + premio);
+        var form = await s.Get(pagina ?? "/InstitucionPostulante/CrearInstitucionPostulante?premioID=" + premio);
         var campos = Regex.Matches(form, @"<input[^>]*name=""(InstitucionPostulante\.[^""]+)""[^>]*value=""([^""]*)""").Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, System.Net.WebUtility.HtmlDecode(m.Groups[2].Value)))
             .Append(new("InstitucionPostulante.PremioGuiaID", Regex.Match(form, @"PremioGuiaID""><option[^>]*value=""(\d+)""").Groups[1].Value));
         await s.Post("/InstitucionPostulante/EditarInstitucionPostulante", campos, ("uploads", "compromiso.pdf", Pdf));
@@ -74,6 +74,9 @@ public class PostulacionTests
         var edicion = await s.Get("/InstitucionPostulante/EditarInstitucionPostulante?InsticionID=" + ip);
         Assert.Contains($"name=\"InstitucionPostulante.InstitucionPostulanteID\" type=\"hidden\" value=\"{ip}\"", edicion);
         Assert.Contains("selected=\"selected\" value=\"1\">Gu&#237;a de Autodiagn&#243;stico PNC", edicion);
+        // saving the edited application keeps one guide row per example
+        Assert.Equal(ip, await Postular(s, 1, "/InstitucionPostulante/EditarInstitucionPostulante?InsticionID=" + ip));
+        Assert.Contains("ejemplos de la guía: <span id=\"guia\">8</span>", await s.Get("/InstitucionPostulante/Perfil/" + ip));
     }
 
     [Fact]
@@ -131,5 +134,13 @@ public class PostulacionTests
         var otro = await Postulante(id, 1, coordinador: false);
         Assert.Equal(0, await Postular(otro, 2));
         Assert.Contains("Solo el coordinador puede autorizar la postulación", Uri.UnescapeDataString(otro.Ultima.RequestMessage.RequestUri.Query));
+
+        // a commitment of an application that does not exist; the applications of a user with no institution (a jury member)
+        await s.Get("/InstitucionPostulante/EliminarCompromiso?InstitucionPostulanteID=999999");
+        Assert.Equal(System.Net.HttpStatusCode.OK, s.Ultima.StatusCode);
+        var jurado = await RegistroTests.Jurado();
+        await jurado.Get("/InstitucionPostulante/InstitucionesPostulantesPorUsuario?premioID=1");
+        Assert.Equal(System.Net.HttpStatusCode.OK, jurado.Ultima.StatusCode);
+        Assert.Equal("/", jurado.Ultima.RequestMessage.RequestUri.AbsolutePath);
     }
 }

@@ -29,6 +29,15 @@ public class RegistroTests
         return email;
     }
 
+    // A new jury member of award 1 (a user with no institution), signed in.
+    public static async Task<Sitio> Jurado()
+    {
+        var (s, email) = (new Sitio(), NuevoCorreo("j"));
+        await s.Enviar("/Account/Register?premioID=1&perfil=jurado", "/Account/Register", Campos(email, "JURADO", 1));
+        await Ingresar(s, email);
+        return s;
+    }
+
     // Signs `s` in through Login → PreLogin → Login; returns the last page.
     public static async Task<string> Ingresar(Sitio s, string email, string clave = Clave, string inicio = "/Account/Login")
     {

@@ -125,7 +125,7 @@ namespace WebPublico.WebUI.Controllers
             ViewBag.premio = premio;
             var guiaPremio = PremioGuiaRepository.PremioGuiaList.FirstOrDefault(x => x.PremioID == premioID);
             var premioGuias = PremioGuiaRepository.PremioGuiaList.Where(x => x.PremioID == premioID).OrderBy(x => x.Descripcion).ToList();
-            PremioGuiasDropDownList(premioID, guiaPremio.PremioGuiaID);
+            PremioGuiasDropDownList(premioID, guiaPremio?.PremioGuiaID);
 
             var editIntitucionPostulanteModel = new EditarInstitucionPostulanteView()
             {
@@ -147,7 +147,7 @@ namespace WebPublico.WebUI.Controllers
             var organismo = InstitucionPublicaRepository.GetInstitucionById(user.InstitucionPublicaID);
             if (organismo == null)
             {
-                return RedirectToAction("CrearInstitucionPostulante");
+                return RedirectToAction("CrearInstitucionPostulante", new { premioID = premioID });
             }
 
             var model = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionID == organismo.OrganismoID && x.PremioID == premioID);
@@ -162,7 +162,7 @@ namespace WebPublico.WebUI.Controllers
         {
             var model = InstitucionPostulanteRepository.GetInstitucionPostulanteById(InsticionID);
             PremiosDropDownList(model.PremioID, false);
-            InstitucionDropDownList(model.InstitucionNombre);
+            InstitucionDropDownList(model.InstitucionID);
 
             return View(new EditarInstitucionPostulanteView { InstitucionPostulante = model, PremioGuias = PremioGuiaRepository.PremioGuiaList.Where(x => x.PremioID == model.PremioID).ToList() });
         }
@@ -624,6 +624,8 @@ namespace WebPublico.WebUI.Controllers
                         if (extension.ToUpper() == ".PDF")
                         {
                             var uploads = Server.MapPath("~/Uploads/Documentos/" + regInst.InstitucionNombre + "/Compromiso-Postulación/");
+                            if (!Path.GetFullPath(uploads).StartsWith(Server.MapPath("~/Uploads/Documentos") + Path.DirectorySeparatorChar))
+                                return RedirectToAction("Perfil", new { id = InstitucionPostulanteID, mensaje = "Documento Invalido", texto = "El nombre de la institución no puede ser una carpeta de documentos", tipo = "error" });
                             Directory.CreateDirectory(uploads);
                             path = Path.Combine(uploads, nameFile + ".pdf");
                             regInst.RutaCartaCompromiso = nameFile + ".pdf";
@@ -639,7 +641,7 @@ namespace WebPublico.WebUI.Controllers
                             {
                                 TempData["message"] = "error";
                                 TempData["texto"] = "Hubo un error: " + ex.Message;
-                                return View("EditarInstitucionPostulante", regInst);
+                                return View("EditarInstitucionPostulante", new EditarInstitucionPostulanteView { InstitucionPostulante = regInst });
                             }
                             return RedirectToAction("Perfil", new { id = InstitucionPostulanteID, mensaje = "cargaCompleta" });
                         }
@@ -702,6 +704,10 @@ namespace WebPublico.WebUI.Controllers
         public ActionResult EliminarCompromiso(int InstitucionPostulanteID)
         {
             var regInst = InstitucionPostulanteRepository.GetInstitucionPostulanteById(InstitucionPostulanteID);
+            if (regInst == null || regInst.InstitucionID != UsuarioRepository.GetUsuariosById(User.Identity.GetUserId()).InstitucionPublicaID)
+            {
+                return RedirectToAction("Perfil", new { id = InstitucionPostulanteID, mensaje = "Permiso Denegado", texto = "Solo la institución postulante puede eliminar su compromiso", tipo = "error" });
+            }
             regInst.RutaCartaCompromiso = "eliminado";
             InstitucionPostulanteRepository.GuardarInstitucionPostulante(regInst);
             return RedirectToAction("Perfil", new { id = InstitucionPostulanteID, mensaje = "compromisoEliminado" });
@@ -726,7 +732,7 @@ namespace WebPublico.WebUI.Controllers
                     if (extension.ToLower() == ".jpg" || extension.ToLower() == ".png")
                     {
                         Response.AddHeader("Content-Disposition", "inline; filename=" + fileName);
-                        return File(path, "image/" + "jpeg");
+                        return File(path, "image/" + (extension == ".png" ? "png" : "jpeg"));
                     }
                     else
                     {
@@ -752,6 +758,11 @@ namespace WebPublico.WebUI.Controllers
                 string informacion = "No se pudo encontrar la memoria con el ID: " + memoriaID.ToString();
                 return RedirectToAction("Perfil", new { id = InstitucionPostulanteID, mensaje = mensaje, tipo = error, texto = informacion });
             }
+            var institucion = InstitucionPostulanteRepository.GetInstitucionPostulanteById(memoria.InstitucionPostulanteID);
+            if (institucion == null || institucion.InstitucionID != UsuarioRepository.GetUsuariosById(User.Identity.GetUserId()).InstitucionPublicaID)
+            {
+                return RedirectToAction("Perfil", new { id = InstitucionPostulanteID, mensaje = "Permiso Denegado", tipo = "error", texto = "Solo la institución postulante puede eliminar su memoria" });
+            }
             memoria.Estado = "eliminado";
             memoria.UserID = User.Identity.GetUserId();
             memoria.UltimaActualizacion = DateTime.Now;
@@ -771,7 +782,7 @@ namespace WebPublico.WebUI.Controllers
             {
                 TempData["mensaje"] = "institucionNoExiste";
                 TempData["texto"] = string.Format("El Premio no puede ser vinculado con la guía por el ID: " + institucionPostulante.PremioGuiaID + ", este no existe");
-                return View("EditarInstitucionPostulante");
+                return View("EditarInstitucionPostulante", model);
             }
 
 
@@ -819,14 +830,14 @@ namespace WebPublico.WebUI.Controllers
             {
                 TempData["mensaje"] = "institucionNoExiste";
                 TempData["texto"] = string.Format("La Institución con el ID: " + institucionPostulante.InstitucionID + " no existe");
-                return View("EditarInstitucionPostulante");
+                return View("EditarInstitucionPostulante", model);
             }
             Funcionario funcionario = FuncionarioRepository.GetFuncionarioById(organismo.FuncionarioID);
             if (organismo.Sector != "Interno" && funcionario == null)
             {
                 TempData["mensaje"] = "institucionNoExiste";
                 TempData["texto"] = string.Format("El Funcionario con el ID: " + institucionPostulante.FuncionarioID + " no existe");
-                return View("EditarInstitucionPostulante");
+                return View("EditarInstitucionPostulante", model);
             }
             if (institucionPostulante.InstitucionPostulanteID == 0)
             {
@@ -884,6 +895,8 @@ namespace WebPublico.WebUI.Controllers
                                         if (extension.ToUpper() == ".PDF")
                                         {
                                             var uploadsFolder = Server.MapPath("~/Uploads/Documentos/" + institucionPostulante.InstitucionNombre + "/Compromiso-Postulación/");
+                                            if (!Path.GetFullPath(uploadsFolder).StartsWith(Server.MapPath("~/Uploads/Documentos") + Path.DirectorySeparatorChar))
+                                                return RedirectToAction("Index", "Home", new { mensaje = "Documento Invalido", texto = "El nombre de la institución no puede ser una carpeta de documentos", tipo = "error" });
                                             Directory.CreateDirectory(uploadsFolder);
                                             path = Path.Combine(uploadsFolder, guid + ".pdf");
                                             institucionPostulante.RutaCartaCompromiso = guid + ".pdf";
@@ -897,8 +910,7 @@ namespace WebPublico.WebUI.Controllers
                                                 advertencia.tipo = "red";
                                                 advertencia.mensaje = "Documento Invalido";
                                                 advertencia.texto = "La aplicacion no tiene permiso para cargar este archivo";
-                                                RedirectToAction("EditarInstitucionPostulante", "InstitucionPostulante", new { id = institucionPostulante.InstitucionID });
-                                                continue;
+                                                return RedirectToAction("Index", "Home", new { mensaje = advertencia.mensaje, texto = advertencia.texto, tipo = advertencia.tipo });
                                             }
                                         }
                                         else
@@ -916,7 +928,7 @@ namespace WebPublico.WebUI.Controllers
                                     TempData["mensaje"] = "sizeArchivo";
                                     TempData["texto"] = string.Format("el archivo: " + item.FileName + " pasa el límite de MB permitidos!");
 
-                                    return View("EditarInstitucionPostulante", institucionPostulante);
+                                    return View("EditarInstitucionPostulante", model);
                                 }
                             }
                             else
@@ -947,7 +959,7 @@ namespace WebPublico.WebUI.Controllers
                 {
                     TempData["mensaje"] = "error";
                     TempData["texto"] = "Hubo un error: " + ex.Message;
-                    return View("EditarInstitucionPostulante", institucionPostulante);
+                    return View("EditarInstitucionPostulante", model);
                 }
 
                 var guia = GuiaRepository.GuiaCompleta(premioGuia.GuiaID);
@@ -955,14 +967,14 @@ namespace WebPublico.WebUI.Controllers
                 {
                     TempData["mensaje"] = "institucionNoExiste";
                     TempData["texto"] = string.Format("La guía con el ID: " + premioGuia.GuiaID + "no existe");
-                    return View("EditarInstitucionPostulante", institucionPostulante);
+                    return View("EditarInstitucionPostulante", model);
                 }
                 var criterios = guia.Criterios.ToList();
                 if (criterios == null)
                 {
                     TempData["mensaje"] = "institucionNoExiste";
                     TempData["texto"] = string.Format("Los criterios asociados a la guía con el ID: " + guia.GuiaID + "no existen");
-                    return View("EditarInstitucionPostulante", institucionPostulante);
+                    return View("EditarInstitucionPostulante", model);
                 }
 
                 foreach (var criterio in criterios)
@@ -971,6 +983,9 @@ namespace WebPublico.WebUI.Controllers
                     {
                         foreach (var Item in EjemploRepository.Ejemplo.Where(x => x.SubCriterioID == sub.SubCriterioID))
                         {
+                            // al editar una postulación, los ejemplos que ya tienen su fila de guía la conservan
+                            if (GuiaPostulanteRepository.GuiaPostulantes.Any(x => x.InstitucionPostulanteID == institucionPostulante.InstitucionPostulanteID && x.EjemploID == Item.EjemploID))
+                                continue;
                             GuiaPostulantes guiaPostulante = new GuiaPostulantes();
                             guiaPostulante.PremioID = premioGuia.PremioID;
                             guiaPostulante.InstitucionPostulanteID = institucionPostulante.InstitucionPostulanteID;
@@ -1000,7 +1015,7 @@ namespace WebPublico.WebUI.Controllers
 
                                 TempData["message"] = "error";
                                 TempData["texto"] = "Hubo un error: " + ex.Message;
-                                return View("EditarInstitucionPostulante", institucionPostulante);
+                                return View("EditarInstitucionPostulante", model);
                             }
 
 
@@ -1025,7 +1040,7 @@ namespace WebPublico.WebUI.Controllers
                 {
                     TempData["message"] = "error";
                     TempData["texto"] = "Hubo un error: " + ex.Message;
-                    return View("EditarInstitucionPostulante", institucionPostulante);
+                    return View("EditarInstitucionPostulante", model);
 
                 }
 
@@ -1034,7 +1049,7 @@ namespace WebPublico.WebUI.Controllers
 
             TempData["message"] = string.Format("Ha sucedido un inconveniente al intentar actualizar la Guía");
 
-            return View(institucionPostulante);
+            return View(model);
 
         }
 
@@ -1225,8 +1240,8 @@ namespace WebPublico.WebUI.Controllers
             }
 
 
-            mailer.Subject = subject;
-            mailer.Body = bodyEmail;
+            mailer.Subject = "Nueva Institución Inscrita en el SGP";
+            mailer.Body = "Hemos recibido la postulación de la institución con el nombre de: " + org.Nombre + " ingrese al SGP_Admin para procesar la institución";
             mailer.IsHtml = true;
             try
             {

@@ -127,6 +127,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 catch (DataException)
                 {
                     ModelState.AddModelError("", "El tipo de imagen seleccionado no es permitigo, por favor seleccione un tipo de imagen: JPG O PNG");
+                    return RedirectToAction("Perfil", "InstitucionPostulante", new { id = InstitucionPostulanteID, title = "Remisión fallida", tipo = "error", mensaje = "La memoria no pudo ser guardada, por favor intentelo de nuevo o ponganse en contacto con la administración del premio" });
                 }
             } else {
                 return RedirectToAction("Perfil", "InstitucionPostulante", new {id = InstitucionPostulanteID});
