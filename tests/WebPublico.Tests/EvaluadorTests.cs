@@ -14,7 +14,7 @@ public class EvaluadorTests
 
     // Registers an external evaluator of award 1 through /Account/Register?perfil=evaluador, or an internal one through /Account/RegisterPIMP,
     // choosing the role that form offers; returns the e-mail (password RegistroTests.Clave).
-    static async Task<string> Registrar(bool interno = false)
+    internal static async Task<string> Registrar(bool interno = false)
     {
         var (email, s, pdf) = (RegistroTests.NuevoCorreo("e"), new Sitio(), System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 evaluador"));
         var (pagina, accion, role) = interno ? ("/Account/RegisterPIMP", "/Account/RegisterPIMP", "EVALUADOR-INTERNO") : ("/Account/Register?premioID=1&perfil=evaluador", "/Account/Register", "EVALUADOR-EXTERNO");
@@ -98,7 +98,7 @@ public class EvaluadorTests
         html = await sitio.Get("/GuiaDetalle/EditarGuiaDetalle?guiaDetalleID=" + id);
         Assert.Contains("<option selected=\"selected\" value=\"2\">", html);
         Assert.Contains("Activo: True", html);
-        Assert.Contains("El Estado " + id + " ha sido actualizada", await sitio.Get("/GuiaDetalle/InactivarGuiaDetalle?guiadetalleID=" + id));
+        Assert.Contains("El Estado " + id + " ha sido actualizada", await sitio.Enviar("/GuiaDetalle/EditarGuiaDetalle?guiaDetalleID=" + id, "/GuiaDetalle/InactivarGuiaDetalle?guiadetalleID=" + id, new Dictionary<string, string>()));
         Assert.Contains("Activo: False", await sitio.Get("/GuiaDetalle/EditarGuiaDetalle?guiaDetalleID=" + id));
     }
 

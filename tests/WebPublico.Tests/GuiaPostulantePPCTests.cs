@@ -50,7 +50,7 @@ public class GuiaPostulantePPCTests
         Assert.Contains("Ejemplo Actualizado", html);
         Assert.Equal(Pdf, await s.Cliente.GetByteArrayAsync(Enlace(html, nombre, "Ver")));
         Assert.Equal("True", await s.Get(Enlace(await s.Get(Enlace(html, "", "Lista de evidencias")), nombre, "Asignar")));
-        Assert.Contains("La evdencia fue eliminada", await s.Get(Enlace(await s.Get(Fila(index, "1.1.2")), nombre, "Eliminar")));
+        Assert.Contains("La evdencia fue eliminada", await Eliminar(s, await s.Get(Fila(index, "1.1.2")), nombre));
         Assert.Contains("Evaluador Gu&#237;a", await s.Get(Enlace(index, "", "Puntuar subcriterio")));
     }
 
@@ -64,5 +64,18 @@ public class GuiaPostulantePPCTests
         Assert.Equal(Regex.Matches(antes, "TotalPre[^<]*").Select(m => m.Value), Regex.Matches(despues, "TotalPre[^<]*").Select(m => m.Value));
         var pagina = await s.Get(Fila(antes, "2.1.2"));
         Assert.Contains("El documento no es de tipo PDF.", await s.Post(Guia + "EditarGuiaPostulante", Campos(pagina), ("EvidenciaDocumento", "nota.txt", "texto"u8.ToArray())));
+        await s.Get(Guia + "EditarEjemplo?guiaPostulanteID=999999");
+        Assert.Equal("/GuiaPostulantePPC", s.Ultima.RequestMessage.RequestUri.AbsolutePath);
+    }
+
+    [Fact]
+    public async Task LasPuntuacionesSonDeCadaPostulacion()
+    {
+        var (n, s) = await Postulante();
+        await s.Get(Puntuar(await s.Get(Guia + "Index?InstitucionPostulanteID=" + n), "1.1.1", "Pre", "30"));
+        var (id, _) = await InstitucionesTests.NuevaInstitucion();
+        var otro = await PostulacionTests.Postulante(id, 2);
+        var ip = await PostulacionTests.Postular(otro, 2);
+        Assert.DoesNotContain("TotalPre", await otro.Get(Guia + "Index?InstitucionPostulanteID=" + ip));
     }
 }

@@ -10,10 +10,10 @@ public class GuiaPostulantesTests
     const string Guia = "/GuiaPostulantes/";
 
     // Signs a seeded account in (password Guia.2026) through the login pages.
-    internal static async Task<Sitio> Entrar(string email)
+    internal static async Task<Sitio> Entrar(string email, string clave = "Guia.2026")
     {
         var s = new Sitio();
-        await RegistroTests.Ingresar(s, email, "Guia.2026");
+        await RegistroTests.Ingresar(s, email, clave);
         return s;
     }
 
@@ -28,6 +28,13 @@ public class GuiaPostulantesTests
     // The hidden fields of the example's form.
     internal static List<KeyValuePair<string, string>> Campos(string html) => Regex.Matches(html, @"<input type=""hidden"" name=""(\w+)""(?: value=""([^""]*)"")? />")
         .Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value))).ToList();
+
+    // Sends the Eliminar form (with its anti-forgery token) of the line that shows `antes`.
+    internal static async Task<string> Eliminar(Sitio s, string html, string antes)
+    {
+        var form = Regex.Match(html, Regex.Escape(antes) + @"[^\n]*?(<form action=""([^""]+)"".*?</form>)").Groups;
+        return await s.Post(Decodificar(form[2].Value), new Dictionary<string, string> { ["__RequestVerificationToken"] = Sitio.Token(form[1].Value) });
+    }
 
     static string Decodificar(string s) => WebUtility.HtmlDecode(s);
     static string Nuevo() => "http://evidencias.example/" + Guid.NewGuid();
@@ -66,8 +73,11 @@ public class GuiaPostulantesTests
         Assert.Contains("<h1>Ejemplo 2.2.2</h1>", await s.Get($"{Guia}SiguienteEjemplo?guiaPostulanteID={ultimo}&institucionPostulanteID={Postulacion(index)}"));
         Assert.Contains("<select id=\"EjemploID\"", await s.Get(Guia + "EditarGuiaPostulante/" + ultimo));
         Assert.Contains("<select id=\"EquipoEvaluadorID\"", await s.Get(Guia + "CrearGuiaPostulante"));
-        await s.Post(Guia + "EditarGuiaPostulante", Campos(pagina).Where(c => c.Key != "vista"));
+        // the shared view's form (no "vista") saves the row's team
+        var equipo = Regex.Matches(Regex.Match(await s.Get(Guia + "EditarGuiaPostulante/" + ultimo), @"id=""EquipoEvaluadorID"".*?</select>", RegexOptions.Singleline).Value, @"value=""(\d+)""").Last().Groups[1].Value;
+        await s.Post(Guia + "EditarGuiaPostulante", Campos(pagina).Where(c => c.Key != "vista" && c.Key != "EquipoEvaluadorID").Append(new("EquipoEvaluadorID", equipo)));
         Assert.Contains("/GuiaPostulantes/GuiaInstitucion", s.Ultima.RequestMessage.RequestUri.ToString());
+        Assert.Contains($"<option selected=\"selected\" value=\"{equipo}\">", await s.Get(Guia + "EditarGuiaPostulante/" + Campos(pagina)[0].Value));
     }
 
     [Fact]
@@ -82,7 +92,7 @@ public class GuiaPostulantesTests
         var lista = await s.Get($"{Guia}listasEvidencias?EjemploID={otro}&guiaPostulanteID={Campos(pagina)[0].Value}");
         Assert.Equal("True", await s.Get(Enlace(lista, uno, "Asignar")));
         Assert.Contains(uno + " <a", await s.Get(Fila(index, "2.2.2")));
-        Assert.Contains("La evdencia fue eliminada", await s.Get(Enlace(html, dos, "Eliminar")));
+        Assert.Contains("La evdencia fue eliminada", await Eliminar(s, html, dos));
         Assert.DoesNotContain(dos, await s.Get(Fila(index, "2.2.1")));
     }
 
@@ -104,8 +114,17 @@ public class GuiaPostulantesTests
         Assert.Contains("El documento no es de tipo PDF.", await s.Post(Guia + "EditarGuiaPostulante", Campos(pagina), ("EvidenciaDocumento", "nota.txt", "texto"u8.ToArray())));
         var html = await s.Post(Guia + "EditarGuiaPostulante", Campos(pagina).Append(new("EvidenciaEnlace", Nuevo())));
         var respuesta = "";
-        foreach (Match m in Regex.Matches(html, @"<a href=""([^""]+)"">Eliminar</a>")) respuesta = await s.Get(Decodificar(m.Groups[1].Value));
+        foreach (Match m in Regex.Matches(html, @"<li>([^<]+) <a [^\n]*Eliminar</button>")) respuesta = await Eliminar(s, html, m.Groups[1].Value);
         Assert.Contains("El ejemplo no puede quedarse sin evidencias", respuesta);
-        Assert.Single(Regex.Matches(await s.Get(fila), "Eliminar</a>"));
+        Assert.Single(Regex.Matches(await s.Get(fila), "Eliminar</button>"));
+        // an example that does not exist; the guides of an evaluator with no team yet
+        await s.Get(Guia + "EditarEjemplo?guiaPostulanteID=999999");
+        Assert.Equal("/GuiaPostulantes", s.Ultima.RequestMessage.RequestUri.AbsolutePath);
+        var nuevo = await Entrar(await EvaluadorTests.Registrar(), RegistroTests.Clave);
+        foreach (var guia in new[] { Guia, "/GuiaPostulantePPC/" })
+        {
+            await nuevo.Get(guia + "Index");
+            Assert.Equal(HttpStatusCode.OK, nuevo.Ultima.StatusCode);
+        }
     }
 }

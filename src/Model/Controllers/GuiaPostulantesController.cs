@@ -64,9 +64,11 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             if(user.Role == "EVALUADOR-INTERNO" || user.Role == "EVALUADOR-EXTERNO" || user.Role == "COORDINADOR-EVALUADOR-EXTERNO")
             {
-                var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
-                var equipo = EquipoEvaluadorRepopsitory.EquipoEvaluador.FirstOrDefault(x => x.EquipoEvaluadorID == evaluador.EquipoEvaluadorID);
+                var evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id) ?? new EvaluadorPremio();
+                var equipo = EquipoEvaluadorRepopsitory.EquipoEvaluador.FirstOrDefault(x => x.EquipoEvaluadorID == evaluador.EquipoEvaluadorID) ?? new EquipoEvaluador();
                 var ip = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == equipo.InstitucionPostulanteID);
+                if (ip == null)
+                    return View(new List<GuiaPostulantes>()); // evaluador aún sin premio ni equipo: ninguna guía que mostrar
 
                 var memoria = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
 
@@ -183,8 +185,9 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             
             ejemplo = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x=>x.GuiaPostulanteID==guiaPostulanteID);
+            var institucionPostulanteID = ejemplo?.InstitucionPostulanteID;
 
-            var direcciones = guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == ejemplo.InstitucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList();
+            var direcciones = guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList();
 
             GuiaPostulantes siguiente = direcciones.SkipWhile(x => x.GuiaPostulanteID != guiaPostulanteID).Skip(1).FirstOrDefault();
 			direcciones.Reverse();
@@ -214,7 +217,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 				var error = "error";
 				var mensaje1 = "Hubo un error";
 				var texto1 = "El ejemplo vinculado con el siguiente id no existe, ID:" + guiaPostulanteID.ToString();
-				RedirectToAction("Index", new { mensaje = mensaje1, texto = texto1, tipo = error });
+				return RedirectToAction("Index", new { mensaje = mensaje1, texto = texto1, tipo = error });
 
 
 			}
@@ -226,7 +229,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 var error = "error";
                 var mensaje1 = "Hubo un error";
                 var texto1 = "La guía con el ID:" + guiaPostulanteID.ToString() + ", no existe";
-                RedirectToAction("Index", new { mensaje = mensaje1, texto = texto1, tipo = error });
+                return RedirectToAction("Index", new { mensaje = mensaje1, texto = texto1, tipo = error });
 
 
             }
@@ -277,7 +280,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 				var error = "error";
 				var mensaje1 = "Hubo un error";
 				var texto1 = "La Insitución con el ID:" + ejemplo.InstitucionPostulanteID.ToString() + ", no existe";
-				RedirectToAction("Index", new { mensaje = mensaje1, texto = texto1, tipo = error });
+				return RedirectToAction("Index", new { mensaje = mensaje1, texto = texto1, tipo = error });
 
 
 			}            
@@ -339,7 +342,8 @@ namespace ProyectoCalidad.WebUI.Controllers
 		}
 
 		
-		[System.Web.Mvc.HttpGet]
+		[System.Web.Mvc.HttpPost]
+		[ValidateAntiForgeryToken]
         public JsonResult EliminarEvidencia(int evidenciaID,int InstitucionPostulanteID,int? guiaPostulanteID)
         {
 
@@ -373,7 +377,10 @@ namespace ProyectoCalidad.WebUI.Controllers
 
 			var evidencia = EvidenciaRepository.GetEvidenciaById(evidenciaID);
             InstitucionPostulante ip = InstitucionPostulanteRepository.GetInstitucionPostulanteById(evidencia.InstitucionPostulanteID);
-
+			if (ip.InstitucionID != UsuarioRepository.GetUsuariosById(User.Identity.GetUserId()).InstitucionPublicaID)
+			{
+				return Json(new Mensajes { texto = "Solo la institución postulante puede eliminar sus evidencias", mensaje = "Permiso Denegado", tipo = "error" });
+			}
 			
 			evidencia.Estado = "eliminado";
 			evidencia.UltimaActualizacion = DateTime.Now;
@@ -430,7 +437,16 @@ namespace ProyectoCalidad.WebUI.Controllers
             InstitucionPostulante ip = InstitucionPostulanteRepository.GetInstitucionPostulanteById(evidencia.InstitucionPostulanteID);
 			Organismo org = InstitucionPublicaRepository.GetInstitucionById(ip.InstitucionID);
 
+			// la ven la institución postulante y los evaluadores de sus equipos, y solo archivos de la carpeta de evidencias
+			var usuario = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
+			var equipos = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.UsuarioID == usuario.Id).Select(x => x.EquipoEvaluadorID).ToList();
 			string path = Server.MapPath("~/Evidencias/"+evidencia.RutaEvidencia);
+			if ((usuario.InstitucionPublicaID != ip.InstitucionID && !EquipoEvaluadorRepopsitory.EquipoEvaluador.Any(x => equipos.Contains(x.EquipoEvaluadorID) && x.InstitucionPostulanteID == ip.InstitucionPostulanteID))
+				|| !Path.GetFullPath(path).StartsWith(Server.MapPath("~/Evidencias") + Path.DirectorySeparatorChar))
+			{
+				ViewBag.error = true;
+				return View("NoExiste");
+			}
 		
 
 
@@ -449,7 +465,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 				{
 
 					Response.AddHeader("Content-Disposition", "inline; filename=" + NombreArchivo);
-					return File(path, "image/jpeg");
+					return File(path, extension == ".png" ? "image/png" : "image/jpeg");
 
 
 
@@ -561,7 +577,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
 			var ejemplo = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.EjemploID == ejemploID && x.InstitucionPostulanteID == ejemploPorpostulante.InstitucionPostulanteID);
 
-			if (ejemploPorpostulante.GuiaPostulanteID != 0)
+			if (ejemplo != null && ejemploPorpostulante.GuiaPostulanteID != 0)
 			{
 
 
@@ -685,7 +701,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 									}
 									else
 									{
-										return RedirectToAction("Index", new { InstitucionPostulanteID = guiapostulante.InstitucionPostulanteID, criterioSeleccionado=criterioSeleccionado, variableID = (int)TipoDocumento.Imagen });
+										return RedirectToAction("Index", new { InstitucionPostulanteID = guiapostulante.InstitucionPostulanteID, criterioSelecionado=criterioSeleccionado, variableID = (int)TipoDocumento.Imagen });
 									}
 
 
@@ -714,7 +730,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 				catch (DataException)
 				{
 					ModelState.AddModelError("", "El tipo de imagen seleccionado no es permitigo, por favor seleccione un tipo de imagen: JPG O PNG");
-
+					return RedirectToAction("Index", new { InstitucionPostulanteID = guiapostulante.InstitucionPostulanteID, criterioSelecionado = criterioSeleccionado, variableID = (int)TipoDocumento.Url });
 				}
 
                 if(EvidenciaEnlace != null)
@@ -768,6 +784,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
 
 
+                guiapostulantesRepository.GuardarGuiaPostulante(guiapostulante, User.Identity.GetUserId());
                 TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", guiapostulante.GuiaPostulanteID);
                 return RedirectToAction("GuiaInstitucion", new { InstitucionPostulanteID = guiapostulante.InstitucionPostulanteID });
 

@@ -33,6 +33,10 @@ namespace ProyectoCalidad.WebUI.Controllers
         public ViewResult EditarGuiaDetalle(int guiaDetalleID)
         {
             var guiadetalle = guiaDetalleRepository.GuiaDetalle.FirstOrDefault(p => p.GuiaDetalleID == guiaDetalleID);
+            if (guiadetalle == null)
+            {
+                return View("NoExiste");
+            }
 
             ViewBag.FechaCreada = DateTime.Now.ToString();
             ViewBag.FechaModificada = DateTime.Now.ToString();
@@ -82,6 +86,8 @@ namespace ProyectoCalidad.WebUI.Controllers
             return View("EditarGuiaDetalle", guiaDetalle);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult InactivarGuiaDetalle (int guiadetalleID)
         {
             if (ModelState.IsValid)

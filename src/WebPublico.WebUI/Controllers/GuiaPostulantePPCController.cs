@@ -74,9 +74,13 @@ namespace ProyectoCalidad.WebUI.Controllers
             ApplicationUser user = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
             if (user.Role == "EVALUADOR-INTERNO" || user.Role == "EVALUADOR-EXTERNO" || user.Role == "COORDINADOR-EVALUADOR-EXTERNO")
             {
-                EvaluadorPremio evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id);
-                EquipoEvaluador equipo = EquipoEvaluadorRepopsitory.EquipoEvaluador.FirstOrDefault(x => x.EquipoEvaluadorID == evaluador.EquipoEvaluadorID);
+                EvaluadorPremio evaluador = EvaluadorPremioRepository.EvaluadoresPorPremio.FirstOrDefault(x => x.UsuarioID == user.Id) ?? new EvaluadorPremio();
+                EquipoEvaluador equipo = EquipoEvaluadorRepopsitory.EquipoEvaluador.FirstOrDefault(x => x.EquipoEvaluadorID == evaluador.EquipoEvaluadorID) ?? new EquipoEvaluador();
                 InstitucionPostulante ip = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionPostulanteID == equipo.InstitucionPostulanteID);
+                if (ip == null)
+                {
+                    return View(new List<GuiaPostulantes>()); // evaluador aún sin premio ni equipo: ninguna guía que mostrar
+                }
                 MemoriaGuiaPostulante memoria = MemoriaGuiaPostulanteRepository.GetMemoriaByPostulanteId(ip.InstitucionPostulanteID);
                 if (memoria != null)
                 {
@@ -127,16 +131,16 @@ namespace ProyectoCalidad.WebUI.Controllers
                 }
                 var GuiaPostulante = guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID).OrderBy(x => x.CriterioCodigo).ToList();
                 int guiaID = GuiaPostulante.Select(x => x.GuiaID).FirstOrDefault();
-                var GuiaPPCPuntuacion = GuiaPPC.Lista;
+                var GuiaPPCPuntuacion = GuiaPPC.Lista.Where(x => x.InstitucionPostulanteID == InstitucionPostulanteID);
                 List<PuntuacionPostulantePPCModel> puntuacion = new List<PuntuacionPostulantePPCModel>();
                 foreach (var p in CriterioRepository.Criterios.Where(x => x.GuiaID == guiaID))
                 {
-                    if (GuiaPPC.Lista.Any(x => x.CriterioID == p.CriterioID))
+                    if (GuiaPPCPuntuacion.Any(x => x.CriterioID == p.CriterioID))
                     {
                         PuntuacionPostulantePPCModel puntuacionCriterio = new PuntuacionPostulantePPCModel()
                         {
-                            TotalPre = GuiaPPC.Lista.Where(x => x.CriterioID == p.CriterioID).Sum(x => x.PuntuacionPostulantePre),
-                            TotalPost = GuiaPPC.Lista.Where(x => x.CriterioID == p.CriterioID).Sum(x => x.PuntuacionPostulantePost),
+                            TotalPre = GuiaPPCPuntuacion.Where(x => x.CriterioID == p.CriterioID).Sum(x => x.PuntuacionPostulantePre),
+                            TotalPost = GuiaPPCPuntuacion.Where(x => x.CriterioID == p.CriterioID).Sum(x => x.PuntuacionPostulantePost),
                             Criterio = CriterioRepository.Criterios.FirstOrDefault(x => x.CriterioID == p.CriterioID),
 
                         };
@@ -201,7 +205,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                 
             }
             ejemplo = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
-            var ejemplos = guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == ejemplo.InstitucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList();
+            var institucionPostulanteID = ejemplo?.InstitucionPostulanteID;
+            var ejemplos = guiapostulantesRepository.GuiaPostulantes.Where(x => x.InstitucionPostulanteID == institucionPostulanteID).OrderBy(x => x.CriterioCodigo).ThenBy(x => x.SubCriterioCodigo).ThenBy(x => x.EmeploCodigo).ToList();
             var siguienteejemplo = ejemplos.SkipWhile(x => !(x.GuiaPostulanteID == guiaPostulanteID)).Skip(1).FirstOrDefault();
             ejemplos.Reverse();
             var anteriorejemplo = ejemplos.SkipWhile(x => !(x.GuiaPostulanteID == guiaPostulanteID)).Skip(1).FirstOrDefault();
@@ -212,7 +217,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 texto = "El ejemplo vinculado con el siguiente id no existe, ID:" + guiaPostulanteID.ToString();
                 tipo = "error";
                 mensaje = "Hubo un error";
-                RedirectToAction("Index", new { mensaje = mensaje, texto = texto, tipo = tipo });
+                return RedirectToAction("Index", new { mensaje = mensaje, texto = texto, tipo = tipo });
             }
             GuiaPostulantes guiapostulante = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.GuiaPostulanteID == guiaPostulanteID);
             if (guiapostulante == null)
@@ -220,7 +225,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 tipo = "error";
                 mensaje = "Hubo un error";
                 texto = "La guía con el ID:" + guiaPostulanteID.ToString() + ", no existe";
-                RedirectToAction("Index", new { mensaje = mensaje, texto = texto, tipo = tipo });
+                return RedirectToAction("Index", new { mensaje = mensaje, texto = texto, tipo = tipo });
             }
             List<Evidencia> evidencias = EvidenciaRepository.Evidencias.Where(x => x.GuiaPostulanteID == guiaPostulanteID && x.Estado != "eliminado").ToList();
             if(evidencias.Any() == false)
@@ -245,7 +250,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 tipo = "error";
                 mensaje = "Hubo un error";
                 texto = "La Insitución con el ID:" + ejemplo.InstitucionPostulanteID.ToString() + ", no existe";
-                RedirectToAction("Index", new { mensaje = mensaje, texto = texto, tipo = tipo });
+                return RedirectToAction("Index", new { mensaje = mensaje, texto = texto, tipo = tipo });
             }
             Organismo entidad = InstitucionPublicaRepository.GetInstitucionById(ip.InstitucionID);
             if(entidad == null)
@@ -253,7 +258,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 tipo = "error";
                 mensaje = "Hubo un error";
                 texto = "La Insitución con el ID:" + ejemplo.InstitucionPostulanteID.ToString() + ", no existe";
-                RedirectToAction("Index", new { mensaje = mensaje, texto = texto, tipo = tipo });
+                return RedirectToAction("Index", new { mensaje = mensaje, texto = texto, tipo = tipo });
             }
             ViewBag.evidencias = evidencias;
             ViewBag.mensaje = alerta;
@@ -286,7 +291,8 @@ namespace ProyectoCalidad.WebUI.Controllers
             return RedirectToAction("EditarEjemplo", new { guiaPostulanteID = ejemplo.GuiaPostulanteID, criterioSeleccionado = ejemplo.CriterioID.ToString() });
         }
 
-        [HttpGet]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult EliminarEvidencia(int evidenciaID,int InstitucionPostulanteID,int? guiaPostulanteID)
         {
             if (guiaPostulanteID != null && guiaPostulanteID > 0)
@@ -300,6 +306,10 @@ namespace ProyectoCalidad.WebUI.Controllers
             }
             Evidencia evidencia = EvidenciaRepository.GetEvidenciaById(evidenciaID);
             InstitucionPostulante ip =  InstitucionPostulanteRepository.GetInstitucionPostulanteById(evidencia.InstitucionPostulanteID);
+            if (ip.InstitucionID != UsuarioRepository.GetUsuariosById(User.Identity.GetUserId()).InstitucionPublicaID)
+            {
+                return Json(new Mensajes { texto = "Solo la institución postulante puede eliminar sus evidencias", mensaje = "Permiso Denegado", tipo = "error" });
+            }
             evidencia.Estado = "eliminado";
             evidencia.UltimaActualizacion = DateTime.Now;
             evidencia.UsuarioID = User.Identity.GetUserId();
@@ -332,6 +342,15 @@ namespace ProyectoCalidad.WebUI.Controllers
             InstitucionPostulante ip = InstitucionPostulanteRepository.GetInstitucionPostulanteById(evidencia.InstitucionPostulanteID);
             Organismo institucion = InstitucionPublicaRepository.GetInstitucionById(ip.InstitucionID);
             string path = Server.MapPath("~/Evidencias/" + evidencia.RutaEvidencia);
+            // la ven la institución postulante y los evaluadores de sus equipos, y solo archivos de la carpeta de evidencias
+            ApplicationUser usuario = UsuarioRepository.GetUsuariosById(User.Identity.GetUserId());
+            List<int?> equipos = EvaluadorPremioRepository.EvaluadoresPorPremio.Where(x => x.UsuarioID == usuario.Id).Select(x => x.EquipoEvaluadorID).ToList();
+            if ((usuario.InstitucionPublicaID != ip.InstitucionID && !EquipoEvaluadorRepopsitory.EquipoEvaluador.Any(x => equipos.Contains(x.EquipoEvaluadorID) && x.InstitucionPostulanteID == ip.InstitucionPostulanteID))
+                || !Path.GetFullPath(path).StartsWith(Server.MapPath("~/Evidencias") + Path.DirectorySeparatorChar))
+            {
+                ViewBag.error = true;
+                return View("NoExiste");
+            }
             if (System.IO.File.Exists(path))
             {
                 string extension = System.IO.Path.GetExtension(path);
@@ -340,7 +359,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 if (extension.ToLower() == ".jpg" || extension.ToLower() == ".png")
                 {
                     Response.AddHeader("Content-Disposition", "inline; filename=" + imageName);
-                    return File(path, "image/jpeg");
+                    return File(path, extension == ".png" ? "image/png" : "image/jpeg");
                 }
                 else
                 {
@@ -406,7 +425,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
             GuiaPostulantes guiaEjemplo = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(x => x.EjemploID == ejemploID && x.InstitucionPostulanteID == guiapostulante.InstitucionPostulanteID);
 
-            if (guiapostulante.GuiaPostulanteID != 0)
+            if (guiaEjemplo != null && guiapostulante.GuiaPostulanteID != 0)
             {
                 Evidencia guardarEvidencia = new Evidencia()
                 {
@@ -499,6 +518,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                 catch (DataException)
                 {
                     ModelState.AddModelError("", "El tipo de imagen seleccionado no es permitigo, por favor seleccione un tipo de imagen: JPG O PNG");
+                    return RedirectToAction("Index", new { InstitucionPostulanteID = guiapostulante.InstitucionPostulanteID, criterioSelecionado = criterioSeleccionado, variableID = 3 });
                 }
                 //Enlaces / Url
                 if (EvidenciaEnlace != null)
@@ -528,6 +548,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                     guiapostulantesRepository.GuardarGuiaPostulante(guiapostulante, User.Identity.GetUserId());
                     return RedirectToAction("EditarEjemplo", new { guiaPostulanteID = guiapostulante.GuiaPostulanteID, criterioSeleccionado = criterioSeleccionado, mensaje = "Ejemplo Actualizado", texto = "", tipo ="success" });
                 }
+                guiapostulantesRepository.GuardarGuiaPostulante(guiapostulante, User.Identity.GetUserId());
                 TempData["message"] = string.Format("El {0} ha sido actualizado correctamente", guiapostulante.GuiaPostulanteID);
                 return RedirectToAction("GuiaInstitucion", new { InstitucionPostulanteID = guiapostulante.InstitucionPostulanteID });
             }
