@@ -46,8 +46,9 @@ namespace ProyectoCalidad.Models
             smtp.EnableSsl = GmailSSL;
             smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
             smtp.UseDefaultCredentials = false;
-            smtp.Credentials = new System.Net.NetworkCredential(GmailUsername, GmailPassword);
-            using (var message = new MailMessage(GmailUsername, ToEmail))
+            smtp.Credentials = new System.Net.NetworkCredential(correoEnvia, clave);
+            using (smtp)
+            using (var message = new MailMessage(correoEnvia, ToEmail))
             {
                 message.Subject = Subject;
                 message.Body = Body;
@@ -92,8 +93,9 @@ namespace ProyectoCalidad.Models
             smtp.EnableSsl = GmailSSL;
             smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
             smtp.UseDefaultCredentials = false;
-            smtp.Credentials = new System.Net.NetworkCredential(GmailUsername, GmailPassword);
-            using (var message = new MailMessage(GmailUsername, ToEmail))
+            smtp.Credentials = new System.Net.NetworkCredential(correoEnvia, clave);
+            using (smtp)
+            using (var message = new MailMessage(correoEnvia, ToEmail))
             {
                 message.Subject = Subject;
                 message.Body = Body;
@@ -106,6 +108,7 @@ namespace ProyectoCalidad.Models
                 {
                     String mensaje = String.Format("DENTRO DE GMAILER => Hubo un error enviado el correo: mensaje:{0}, innerException: {1}, Data: {2}", ex.Message, ex.InnerException, ex.Data);
                     logger(mensaje);
+                    throw;
                 }
             }
         }

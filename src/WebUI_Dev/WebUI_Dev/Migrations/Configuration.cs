@@ -24,6 +24,11 @@ namespace WebPublico.WebUI.Migrations
 
         protected override void Seed(ProyectoCalidad.Domain.Concrete.EFDbContext context)
         {
+            // Las migraciones llaman a Seed en cada actualización: solo se siembra una base vacía.
+            if (context.TipoPremio.Any())
+            {
+                return;
+            }
             void Agregar<T>(DbSet<T> set, System.Collections.Generic.IEnumerable<T> filas) where T : class
             {
                 foreach (var fila in filas)
@@ -164,12 +169,14 @@ namespace WebPublico.WebUI.Migrations
             {
                 var ip = new InstitucionPostulante { InstitucionID = organismo.OrganismoID, InstitucionNombre = organismo.Nombre, PremioID = premioGuia.PremioID, PremioGuiaID = premioGuia.PremioGuiaID, UserID = postulante.Id, Estado = "PENDIENTE-VALIDACION", Email = organismo.Email, FechaCreacion = DateTime.Now, UltimaActualizacion = DateTime.Now };
                 context.InstitucionPostulantes.Add(ip);
+                context.SaveChanges();
                 foreach (var criterio in context.Criterios.Where(x => x.GuiaID == premioGuia.GuiaID).ToList())
                     foreach (var sub in context.SubCriterios.Where(x => x.CriterioID == criterio.CriterioID).ToList())
                         foreach (var ejemplo in context.Ejemplos.Where(x => x.SubCriterioID == sub.SubCriterioID).ToList())
                             context.GuiaPostulantes.Add(new GuiaPostulantes { PremioID = premioGuia.PremioID, InstitucionPostulanteID = ip.InstitucionPostulanteID, GuiaID = premioGuia.GuiaID, CriterioID = criterio.CriterioID, CriterioNombre = criterio.Nombre, CriterioDescripcion = criterio.Descripcion, CriterioPonderacion = criterio.Ponderacion, CriterioCodigo = criterio.Codigo, SubCriterioID = sub.SubCriterioID, SubCriterioDescripcion = sub.Descripcion, SubCriterioPonderacion = sub.Ponderacion, SubCriterioCodigo = sub.Codigo, EjemploID = ejemplo.EjemploID, EmeploCodigo = ejemplo.Codigo, EmeploDescripcion = ejemplo.Descripcion });
                 var equipo = new EquipoEvaluador { InstitucionPostulanteID = ip.InstitucionPostulanteID, Estado = true };
                 context.EquiposEvaluadores.Add(equipo);
+                context.SaveChanges();
                 var evaluador = Usuario(premioGuia.PremioID == 1 ? "evaluador.pnc@guia.example" : "evaluador.ppc@guia.example", "EVALUADOR-EXTERNO", "Evaluador");
                 context.EvaluadoresPremio.Add(new EvaluadorPremio { UsuarioID = evaluador.Id, PremioID = premioGuia.PremioID, EquipoEvaluadorID = equipo.EquipoEvaluadorID, IsActive = true });
             }
