@@ -217,7 +217,7 @@ namespace WebPublico.WebUI.Controllers
             TempData["mensaje"] = "error";
             if (isr == null)
             {
-                return RedirectToAction("Register", "Account", new { perfil = "postulante", tipo = "error", mensaje = "Uno de los valores está incorrecto" });
+                return RedirectToAction("Index", "Home", new { mensaje = "Uno de los valores está incorrecto", tipo = "error" });
             }
             return RedirectToAction("Perfil", "InstitucionPostulante", new { id = isr.InstitucionPostulanteID, mensaje = "Uno de los valores está incorrecto", tipo = "error" });
 
