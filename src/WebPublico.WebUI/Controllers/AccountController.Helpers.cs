@@ -41,11 +41,10 @@ namespace WebPublico.WebUI.Controllers
             reader.Close();
 
             string Mensaje;
-            string myString = readFile;
             GMailer mailer = new GMailer();
             mailer.ToEmail = user.Email;
             mailer.Subject = "Bienvenido al Sistema de Gestión de Premios (SGP)";
-            mailer.Body = myString;
+            mailer.Body = readFile;
             mailer.IsHtml = true;
             try
             {
@@ -97,11 +96,10 @@ namespace WebPublico.WebUI.Controllers
             reader.Close();
 
             string Mensaje;
-            string myString = readFile;
             GMailer mailer = new GMailer();
             mailer.ToEmail = user.Email;
             mailer.Subject = "Nuevo aspirante a evaluador inscrito";
-            mailer.Body = myString;
+            mailer.Body = readFile;
             mailer.IsHtml = true;
             try
             {

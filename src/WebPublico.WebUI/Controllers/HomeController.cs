@@ -51,7 +51,6 @@ namespace WebPublico.WebUI.Controllers
             }
             else
             {
-                string miId = User.Identity.Name;
                 return View();
             }
         }

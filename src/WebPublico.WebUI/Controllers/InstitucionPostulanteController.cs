@@ -1200,7 +1200,6 @@ namespace WebPublico.WebUI.Controllers
             string body = reader.ReadToEnd();
             reader.Close();
             var subject = "Bienvenido al Sistema de Gestión de Premios(SGP)";
-            var bodyEmail = body;
             GMailer mailer = new GMailer();
             var usuariosDelaIsntitucion = UsuarioRepository.Usuarios.Where(x => x.InstitucionPublicaID == org.OrganismoID);
             foreach (var user in usuariosDelaIsntitucion)
@@ -1208,7 +1207,7 @@ namespace WebPublico.WebUI.Controllers
                 mailer.ToEmail = user.Email;
 
                 mailer.Subject = subject;
-                mailer.Body = bodyEmail;
+                mailer.Body = body;
                 mailer.IsHtml = true;
                 try
                 {

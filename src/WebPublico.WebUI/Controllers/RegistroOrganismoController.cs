@@ -183,7 +183,6 @@ namespace WebPublico.WebUI.Controllers
                     var mensaje = "Hubo un error: " + ex.Message;
                     return RedirectToAction("Index", "Home", new { tipoMensaje = tipoMensaje, premioActivo = "postulante", mensaje = mensaje });
                 }
-                var mensajeTipo1 = "institucionRegistrada";
                 return RedirectToAction("Register", "Account", new { premioId = premioID, premioActivo = "Institución Registrada!", tipo = "success", perfil = "postulante", mensaje = "La coordinación estará revisando los detalles, pronto recibirá un correo con los detalles de la revisión" });
             }
             else
