@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace WebPublico.Tests;
 
-// Issue 9: evaluators (EvaluadorController) and guide details (GuiaDetalleController), as a signed-in postulante.
+// Evaluators (EvaluadorController) and guide details (GuiaDetalleController), as a signed-in postulante.
 public class EvaluadorTests
 {
     static async Task<Sitio> Postulante()

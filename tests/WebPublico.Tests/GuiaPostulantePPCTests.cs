@@ -4,7 +4,7 @@ using static WebPublico.Tests.GuiaPostulantesTests;
 
 namespace WebPublico.Tests;
 
-// Issue 8: the PPC guide with the applicant's scores (seeded PPC application, its evaluator and applicant: SeedGuia).
+// The PPC guide with the applicant's scores (seeded PPC application, its evaluator and applicant: SeedGuia).
 public class GuiaPostulantePPCTests
 {
     const string Guia = "/GuiaPostulantePPC/";

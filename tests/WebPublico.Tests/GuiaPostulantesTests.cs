@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 namespace WebPublico.Tests;
 
-// Issue 7: the self-assessment guide (GuiaPostulantes), worked by the seeded evaluator of the PNC application (SeedGuia).
+// The self-assessment guide (GuiaPostulantes), worked by the seeded evaluator of the PNC application (SeedGuia).
 public class GuiaPostulantesTests
 {
     internal static readonly byte[] Pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 evidencia\n");

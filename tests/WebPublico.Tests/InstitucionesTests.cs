@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace WebPublico.Tests;
 
-// Issue 5: registering, listing, viewing and editing institutions (RegistroOrganismo, Organismo).
+// Registering, listing, viewing and editing institutions (RegistroOrganismo, Organismo).
 public class InstitucionesTests
 {
     static List<KeyValuePair<string, string>> Campos(params string[] nv) =>

@@ -1,6 +1,6 @@
 namespace WebPublico.Tests;
 
-// Issue 4: profile, roles, home and award pages.
+// Profile, roles, home and award pages.
 public class PerfilTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace WebPublico.Tests;
 
-// Issue 6: applying to an award (InstitucionPostulante) and sending the report (Memoria).
+// Applying to an award (InstitucionPostulante) and sending the report (Memoria).
 public class PostulacionTests
 {
     static readonly byte[] Pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n%prueba\n");

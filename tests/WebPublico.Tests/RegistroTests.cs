@@ -1,6 +1,6 @@
 namespace WebPublico.Tests;
 
-// Issue 3: registration and sign-in (AccountController).
+// Registration and sign-in (AccountController).
 public class RegistroTests
 {
     public const string Clave = "Clave123";
