@@ -632,7 +632,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
 
 		
-			var size2 = Convert.ToInt32(ConfigurationManager.AppSettings["evidenciasToBytes"]);
+			var size = Convert.ToInt32(ConfigurationManager.AppSettings["evidenciasToBytes"]);
 
 
 
@@ -664,7 +664,7 @@ namespace ProyectoCalidad.WebUI.Controllers
 
 								int fileSize = file.ContentLength;
 
-								if (file != null && fileSize < size2 && fileSize > 0)
+								if (file != null && fileSize < size && fileSize > 0)
 								{
 
 									

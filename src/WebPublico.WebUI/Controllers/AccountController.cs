@@ -48,7 +48,7 @@ namespace WebPublico.WebUI.Controllers
         private const string XsrfKey = "XsrfId";
         private EFDbContext db = new EFDbContext();
 
-        public AccountController(IUsuariosRepository usuariosRepo, ICargoComiteRepository cargoComiteRepo, IEvaluadorPremioRepository evaluadorPremioRepository, IInstitucionPostulanteRepository institucionPostulanteRepository, IInstitucionPublicaRepository institucionPublicaRepository, IInstitucionNRepository institucionRepository, IProvinciaRepository provinciaRepositoryrovin, IDireccionRegionalRepository direccionRegionalRepository, IDistritoEducativoRepository distritoEducativoRepository, IMunicipioRepository municipioRepository, IPostulanteRepository potulanteRepository, ISRSRepository srsRepository, IDPSRepository dpsRepository, IRegistroOrganismoRepository registroOrganismoRepository, IUsuarioDocumentoRepository usuarioDocumentoRepository, IPremioRepository premioRepository, IJuradoRepository juradoRepository, IEquipoEvaluadorRepository equipoEvaluador, IEvaluadorPremioRepository evaluadorRepository, ISecretariaRepository secretariaRepository, IJuradoInstitucionRepository juradoInstitucionRepository, IAgendasRepository agendaRepository)
+        public AccountController(IUsuariosRepository usuariosRepo, ICargoComiteRepository cargoComiteRepo, IEvaluadorPremioRepository evaluadorPremioRepository, IInstitucionPostulanteRepository institucionPostulanteRepository, IInstitucionPublicaRepository institucionPublicaRepository, IInstitucionNRepository institucionRepository, IProvinciaRepository provinciaRepository, IDireccionRegionalRepository direccionRegionalRepository, IDistritoEducativoRepository distritoEducativoRepository, IMunicipioRepository municipioRepository, IPostulanteRepository potulanteRepository, ISRSRepository srsRepository, IDPSRepository dpsRepository, IRegistroOrganismoRepository registroOrganismoRepository, IUsuarioDocumentoRepository usuarioDocumentoRepository, IPremioRepository premioRepository, IJuradoRepository juradoRepository, IEquipoEvaluadorRepository equipoEvaluador, IEvaluadorPremioRepository evaluadorRepository, ISecretariaRepository secretariaRepository, IJuradoInstitucionRepository juradoInstitucionRepository, IAgendasRepository agendaRepository)
         {
             this.InstitucionPublicaRepository = institucionPublicaRepository;
             this.usuariosRepository = usuariosRepo;
@@ -56,7 +56,7 @@ namespace WebPublico.WebUI.Controllers
             this.EvaluadorPremioRepository = evaluadorPremioRepository;
             this.InstitucionPostulanteRepository = institucionPostulanteRepository;
             this.InstitucionRepository = institucionRepository;
-            this.ProvinciaRepository = provinciaRepositoryrovin;
+            this.ProvinciaRepository = provinciaRepository;
             this.DistritoEducativoRepository = distritoEducativoRepository;
             this.DireccionRegionalRepository = direccionRegionalRepository;
             this.MunicipioRepository = municipioRepository;

@@ -33,8 +33,8 @@ namespace ProyectoCalidad.WebUI.Controllers
         public EvaluadorController(IUsuariosRepository usuarioRepository, IEvaluadorPremioRepository evaluadorPremioRepository, IPremioRepository premioRepository, IEquipoEvaluadorRepository equipoPostulanteRepository) { UsuarioRepository = usuarioRepository; EvaluadorPremioRepository = evaluadorPremioRepository; PremioRepository = premioRepository; EquipoPostulanteRepository = equipoPostulanteRepository; }
         public ActionResult Index()
         {
-            var usuario = EvaluadorPremioRepository.EvaluadoresPorPremio.ToList();
-            return View(usuario);
+            var evaluadores = EvaluadorPremioRepository.EvaluadoresPorPremio.ToList();
+            return View(evaluadores);
         }
         public ActionResult EvaluadoresInternos()
         {
@@ -82,9 +82,9 @@ namespace ProyectoCalidad.WebUI.Controllers
             var evaluadoPremio = new EvaluadorPremio();
             evaluadoPremio.UsuarioID = UsuarioID;
 
-            var evaluadorPremio1 = UsuarioRepository.GetUsuariosById(UsuarioID);
+            var usuario = UsuarioRepository.GetUsuariosById(UsuarioID);
            
-            ViewBag.usuario = evaluadorPremio1;
+            ViewBag.usuario = usuario;
            
 
             //lista prmiso

@@ -354,16 +354,16 @@ namespace ProyectoCalidad.WebUI.Controllers
             if (System.IO.File.Exists(path))
             {
                 string extension = System.IO.Path.GetExtension(path);
-                string imageName = System.IO.Path.GetFileName(path);
+                string nombreArchivo = System.IO.Path.GetFileName(path);
                 extension = extension.ToLower();
                 if (extension.ToLower() == ".jpg" || extension.ToLower() == ".png")
                 {
-                    Response.AddHeader("Content-Disposition", "inline; filename=" + imageName);
+                    Response.AddHeader("Content-Disposition", "inline; filename=" + nombreArchivo);
                     return File(path, extension == ".png" ? "image/png" : "image/jpeg");
                 }
                 else
                 {
-                    Response.AddHeader("Content-Disposition", "inline; filename=" + imageName);
+                    Response.AddHeader("Content-Disposition", "inline; filename=" + nombreArchivo);
                     return File(path, "application/pdf");
                 }
             }
@@ -382,8 +382,8 @@ namespace ProyectoCalidad.WebUI.Controllers
                 string path = Server.MapPath("~/Memorias/" + memoria.RutaMemoria);
                 if (System.IO.File.Exists(path))
                 {
-                    string imageName = System.IO.Path.GetFileName(path);
-                    Response.AddHeader("Content-Disposition", "inline; filename=" + imageName);
+                    string nombreArchivo = System.IO.Path.GetFileName(path);
+                    Response.AddHeader("Content-Disposition", "inline; filename=" + nombreArchivo);
                     return File(path, "application/pdf");
                 }
                 else
@@ -398,15 +398,15 @@ namespace ProyectoCalidad.WebUI.Controllers
         #region EDITAR EJEMPLO
         public ViewResult EditarGuiaPostulante(int id)
         {
-            GuiaPostulantes criterio = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(p => p.GuiaPostulanteID == id);
+            GuiaPostulantes guiapostulante = guiapostulantesRepository.GuiaPostulantes.FirstOrDefault(p => p.GuiaPostulanteID == id);
             ViewBag.FechaCreada = DateTime.Now.ToString();
             ViewBag.FechaModificada = DateTime.Now.ToString();
-            PoblarGuiasDropDownList(criterio.GuiaID);
-            PoblarPremioDropDownList(criterio.PremioID);
-            PoblarEjemploDropDownList(criterio.EjemploID);
-            PoblarEquipoPostulancionesDropDownList(criterio.EquipoEvaluadorID);
-            PoblarPremioPersonaDropDownList(criterio.PremioPersonaID);
-            return View(criterio);
+            PoblarGuiasDropDownList(guiapostulante.GuiaID);
+            PoblarPremioDropDownList(guiapostulante.PremioID);
+            PoblarEjemploDropDownList(guiapostulante.EjemploID);
+            PoblarEquipoPostulancionesDropDownList(guiapostulante.EquipoEvaluadorID);
+            PoblarPremioPersonaDropDownList(guiapostulante.PremioPersonaID);
+            return View(guiapostulante);
         }
 
         public ActionResult listasEvidencias(int EjemploID,int guiaPostulanteID)
@@ -594,8 +594,8 @@ namespace ProyectoCalidad.WebUI.Controllers
 
         private void PoblarEjemploDropDownList(object ejemploSeleccionado = null)
         {
-            var criterioQuery = from p in guiapostulantesRepository.Ejemplos where p.Estado == true orderby p.Descripcion select p;
-            ViewBag.EjemploID = new SelectList(criterioQuery, "EjemploID", "Descripcion", ejemploSeleccionado);
+            var ejemploQuery = from p in guiapostulantesRepository.Ejemplos where p.Estado == true orderby p.Descripcion select p;
+            ViewBag.EjemploID = new SelectList(ejemploQuery, "EjemploID", "Descripcion", ejemploSeleccionado);
         }
 
         private void PoblarEquipoPostulancionesDropDownList(object EquipoEvaluadorSeleccionado = null)

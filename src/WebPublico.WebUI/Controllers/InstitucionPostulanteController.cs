@@ -267,13 +267,13 @@ namespace WebPublico.WebUI.Controllers
                         var daysRemain = (fecha - DateTime.Now).TotalDays;
                         if (daysRemain > 0 && daysRemain <= 5)
                         {
-                            Mensajes add = new Mensajes()
+                            Mensajes advertencia = new Mensajes()
                             {
                                 mensaje = "Tiempo Limite está por terminar",
                                 texto = string.Format("El tiempo restante para que complete la guía es de {0} dia(s)", Math.Round(daysRemain)),
                                 tipo = "warning"
                             };
-                            ViewBag.advertencia = add;
+                            ViewBag.advertencia = advertencia;
                         }
                     }
                     int total = 0;
@@ -467,13 +467,13 @@ namespace WebPublico.WebUI.Controllers
                         var daysRemain = (fecha - DateTime.Now).TotalDays;
                         if (daysRemain > 0 && daysRemain <= 5)
                         {
-                            Mensajes add = new Mensajes()
+                            Mensajes advertencia = new Mensajes()
                             {
                                 mensaje = "Tiempo Limite está por terminar",
                                 texto = string.Format("El tiempo restante para que complete la guía es de {0} dia(s)", Math.Round(daysRemain)),
                                 tipo = "warning"
                             };
-                            ViewBag.advertencia = add;
+                            ViewBag.advertencia = advertencia;
                         }
                     }
                     int total = 0;

@@ -57,10 +57,10 @@ namespace ProyectoCalidad.WebUI.Controllers
 
                         if (System.IO.Path.GetExtension(memoria.FileName).ToUpper() == ".PDF")
                         {
-                            string pathImagenP = Server.MapPath("~/Memorias");
-                            System.IO.Directory.CreateDirectory(pathImagenP);
+                            string pathMemorias = Server.MapPath("~/Memorias");
+                            System.IO.Directory.CreateDirectory(pathMemorias);
                             //Aquí almacenaremos la ruta en el disco duro
-                            pathToSave = Path.Combine(pathImagenP + "/" + id2 + ".pdf");
+                            pathToSave = Path.Combine(pathMemorias + "/" + id2 + ".pdf");
 
                             try
                             {
@@ -73,7 +73,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                             }
                             if (System.IO.File.Exists(pathToSave))
                             {
-                                MemoriaGuiaPostulante docVerificacionPublica = new ProyectoCalidad.Domain.Entities.MemoriaGuiaPostulante()
+                                MemoriaGuiaPostulante memoriaGuiaPostulante = new ProyectoCalidad.Domain.Entities.MemoriaGuiaPostulante()
                                 {
                                     InstitucionPostulanteID = institucionpostulante.InstitucionPostulanteID,
                                     UserID = User.Identity.GetUserId(),
@@ -85,7 +85,7 @@ namespace ProyectoCalidad.WebUI.Controllers
                                 
                                 try
                                 {
-                                    MemoriaRepository.GuardareMemoria(docVerificacionPublica, User.Identity.GetUserId());
+                                    MemoriaRepository.GuardareMemoria(memoriaGuiaPostulante, User.Identity.GetUserId());
                                     MemoriaEmail(organismo, institucionpostulante,premio);
                                 }
                                 catch (Exception e)

@@ -146,7 +146,7 @@ namespace WebPublico.WebUI.Controllers
             {
                 return RedirectToAction("Index", "Home", new { mensaje = "Permiso Denegado", texto = "Solo puede editar la institución a la que pertenece", tipo = "error" });
             }
-            var isr = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionID == organismo.OrganismoID);
+            var institucionPostulante = InstitucionPostulanteRepository.InstitucionPostulantes.FirstOrDefault(x => x.InstitucionID == organismo.OrganismoID);
 
             //Validar si existe una institucion con el RNC 
             var institucionPublica = InstitucionPublicaRepository.Instituciones.FirstOrDefault(x => x.RNC == organismo.RNC && x.OrganismoID != organismo.OrganismoID);
@@ -202,11 +202,11 @@ namespace WebPublico.WebUI.Controllers
                 InstitucionPublicaRepository.GuardarInstitucionPublica(organismo);
 
                 //--actualizo el nombre de la institucion en la institucion postulante
-                if (isr != null)
+                if (institucionPostulante != null)
                 {
-                    isr.InstitucionNombre = organismo.Nombre;
-                    isr.UltimaActualizacion = System.DateTime.Now;
-                    InstitucionPostulanteRepository.GuardarInstitucionPostulante(isr);
+                    institucionPostulante.InstitucionNombre = organismo.Nombre;
+                    institucionPostulante.UltimaActualizacion = System.DateTime.Now;
+                    InstitucionPostulanteRepository.GuardarInstitucionPostulante(institucionPostulante);
                 }
 
                 //--redirecciono
@@ -215,11 +215,11 @@ namespace WebPublico.WebUI.Controllers
             }
 
             TempData["mensaje"] = "error";
-            if (isr == null)
+            if (institucionPostulante == null)
             {
                 return RedirectToAction("Index", "Home", new { mensaje = "Uno de los valores está incorrecto", tipo = "error" });
             }
-            return RedirectToAction("Perfil", "InstitucionPostulante", new { id = isr.InstitucionPostulanteID, mensaje = "Uno de los valores está incorrecto", tipo = "error" });
+            return RedirectToAction("Perfil", "InstitucionPostulante", new { id = institucionPostulante.InstitucionPostulanteID, mensaje = "Uno de los valores está incorrecto", tipo = "error" });
 
         }
 

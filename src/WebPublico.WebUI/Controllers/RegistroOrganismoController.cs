@@ -149,13 +149,13 @@ namespace WebPublico.WebUI.Controllers
                 Funcionario funcionario = FuncionarioRepository.Funcionarios.FirstOrDefault(x => x.Nombre == organismo.FuncionarioNombre && x.Apellidos == organismo.FuncionarioApellido);
                 if (funcionario == null)
                 {
-                    Funcionario GuardarO = new Funcionario();
-                    GuardarO.Apellidos = organismo.FuncionarioApellido;
-                    GuardarO.Cargo = organismo.FuncionarioCargo;
-                    GuardarO.FullName = organismo.FuncionarioNombre + " " + organismo.FuncionarioApellido;
-                    GuardarO.Nombre = organismo.FuncionarioNombre;
-                    FuncionarioRepository.GuardarFuncionario(GuardarO);
-                    organismo.FuncionarioID = GuardarO.FuncionarioID;
+                    Funcionario nuevoFuncionario = new Funcionario();
+                    nuevoFuncionario.Apellidos = organismo.FuncionarioApellido;
+                    nuevoFuncionario.Cargo = organismo.FuncionarioCargo;
+                    nuevoFuncionario.FullName = organismo.FuncionarioNombre + " " + organismo.FuncionarioApellido;
+                    nuevoFuncionario.Nombre = organismo.FuncionarioNombre;
+                    FuncionarioRepository.GuardarFuncionario(nuevoFuncionario);
+                    organismo.FuncionarioID = nuevoFuncionario.FuncionarioID;
                 }
                 else
                 {
@@ -253,14 +253,14 @@ namespace WebPublico.WebUI.Controllers
             string body = "Hemos recibido un nuevo registro de Organismo con el nombre de: " +
                           Organismo.Nombre + " ingrese al SGP_Admin para procesar la institución";
             //Communications: se envia un correo electronico avisando la confirmacion del formulario                
-            GMailer g = new GMailer();
-            g.ToEmail = "coordinacion@registro.example";
-            g.Subject = "Nueva Organismo Registrado";
-            g.Body = body;
-            g.IsHtml = true;
+            GMailer mailer = new GMailer();
+            mailer.ToEmail = "coordinacion@registro.example";
+            mailer.Subject = "Nueva Organismo Registrado";
+            mailer.Body = body;
+            mailer.IsHtml = true;
             try
             {
-                g.Send();
+                mailer.Send();
                 mensaje = "Mensaje enviado al postulante";
             }
             catch (Exception e)
